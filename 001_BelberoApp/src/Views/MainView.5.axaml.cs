@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace Belbero.App.Views;
+
+public partial class MainView : UserControl
+{
+}

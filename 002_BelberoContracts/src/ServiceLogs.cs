@@ -1,0 +1,4 @@
+namespace Belbero.Contracts;
+
+/// <summary>Logs d'un service.</summary>
+public record ServiceLogs(string Name, IReadOnlyList<string> Lines);
