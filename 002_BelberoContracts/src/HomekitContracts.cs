@@ -5,4 +5,4 @@ namespace Belbero.Contracts;
 /// for either.
 /// </summary>
 public record HomebridgeDevice(string UniqueId, string Name, string Type, bool? On, int? Brightness, bool Controllable);
-public record HomebridgeControl(bool On, int? Brightness);
+public record HomebridgeControl(bool On, int? Brightness = null);

@@ -14,4 +14,4 @@ public record HyperionInfo(
     IReadOnlyList<string> Effects);
 
 /// <summary>Commande envoyée à Hyperion.</summary>
-public record HyperionControl(string Action, string Value);
+public record HyperionControl(string Action, string? Value = null);

@@ -20,3 +20,12 @@ public record MediaLaunchResult(
 /// Une ligne de consommation bande passante par invite.
 /// </summary>
 public record BwRow(string Ip, long RxBytes, long TxBytes, double RxRate, double TxRate, bool OptedIn);
+
+/// <summary>
+/// Adblock and Gateway list the IPs of the devices that have the feature on. Feature is
+/// "adblock" or "gateway".
+/// </summary>
+public record NetControlStatus(IReadOnlyList<string> Adblock, IReadOnlyList<string> Gateway);
+public record NetControlRequest(string Ip, string Feature, bool On);
+public record NetThroughput(IReadOnlyList<BwRow> Rows);
+public record SpeedTestResult(double DownloadMbps, double UploadMbps, double LatencyMs);

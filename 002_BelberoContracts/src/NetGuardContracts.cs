@@ -7,3 +7,5 @@ public record NetGuardStatus(VpnUnitStatus Server, VpnUnitStatus Wireguard, VpnU
 /// One request switches one named Target; On false turns its VPN off.
 /// </summary>
 public record NetGuardVpnRequest(string Target, bool On);
+
+public record VpnUnitStatus(string Unit, bool Active);

@@ -10,3 +10,5 @@ public record MeInfo(string Name, string Role);
 public record LicenseInfo(string Key, string Name, string Role, IReadOnlyList<string>? DeviceList = null);
 
 public record CreateLicense(string Name, string Role);
+
+public enum MeStatus { Ok, Unauthorized, Unreachable }

@@ -10,3 +10,6 @@ public record ProjectDescriptor(
     HealthCheck Sante,
     IReadOnlyList<string> Actions,
     IReadOnlyList<ProjectMetric> Metriques);
+
+public record HealthCheck(string Statut, string? Detail);
+public record ProjectMetric(string Nom, string Valeur);

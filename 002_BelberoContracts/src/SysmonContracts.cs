@@ -8,3 +8,4 @@ public record ExecRequest(string Command);
 /// The exit code and the combined output are returned together in one record.
 /// </summary>
 public record ExecResult(int ExitCode, string Output);
+public record SystemMetrics(double CpuPercent, double MemoryPercent, double DiskPercent, long UptimeSeconds);

@@ -59,7 +59,7 @@ public partial class MainView : UserControl
                 FontSize = 12,
                 VerticalAlignment = VerticalAlignment.Center,
             };
-            iconText.Bind(TextBlock.TextProperty, new Binding("StreamingServiceIcon"));
+            iconText.Bind(TextBlock.TextProperty, new Binding("Icon"));
             panel.Children.Add(iconText);
 
             var nameText = new TextBlock
@@ -67,7 +67,7 @@ public partial class MainView : UserControl
                 FontSize = 11,
                 VerticalAlignment = VerticalAlignment.Center,
             };
-            nameText.Bind(TextBlock.TextProperty, new Binding("StreamingServiceName"));
+            nameText.Bind(TextBlock.TextProperty, new Binding("Name"));
             panel.Children.Add(nameText);
 
             return button;

@@ -80,13 +80,13 @@ public partial class MainView : UserControl
                 VerticalAlignment = VerticalAlignment.Center
             };
             var stateBrush = new SolidColorBrush();
-            // A brush is not a control and has no DataContext of its own. DefaultAnchor points the
-            // binding at the dot, so "IsOnline" resolves from the dot's context and the colour
+            // A brush is not a control and has no DataContext of its own. The binding's source is
+            // the dot, so "DataContext.IsOnline" resolves from the dot's context and the colour
             // follows the device state.
-            stateBrush.Bind(SolidColorBrush.ColorProperty, new Binding("IsOnline")
+            stateBrush.Bind(SolidColorBrush.ColorProperty, new Binding("DataContext.IsOnline")
             {
                 Converter = BoolToStateColor.Instance,
-                DefaultAnchor = new WeakReference(stateDot)
+                Source = stateDot
             });
             stateDot.Fill = stateBrush;
             stateRow.Children.Add(stateDot);
@@ -172,9 +172,9 @@ public partial class MainView : UserControl
             var enterBinding = new KeyBinding { Gesture = KeyGesture.Parse("Enter") };
             // KeyBinding is not part of the visual tree either, so it is anchored to the text box
             // to find ConfirmRenameCommand. Enter and the ✓ button run the same command.
-            enterBinding.Bind(KeyBinding.CommandProperty, new Binding("ConfirmRenameCommand")
+            enterBinding.Bind(KeyBinding.CommandProperty, new Binding("DataContext.ConfirmRenameCommand")
             {
-                DefaultAnchor = new WeakReference(nameBox)
+                Source = nameBox
             });
             nameBox.KeyBindings.Add(enterBinding);
             editRow.Children.Add(nameBox);

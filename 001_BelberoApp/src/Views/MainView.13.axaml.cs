@@ -2,6 +2,8 @@ using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
+using Avalonia.Input;
+using Path = Avalonia.Controls.Shapes.Path;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
@@ -12,7 +14,7 @@ namespace Belbero.App.Views;
 
 public partial class MainView
 {
-    private class XamlBuildClosure
+    private partial class XamlBuildClosure
     {
         /// <summary>
         /// Bindings resolve against each item's DataContext: Poster, Title, Subtitle, Launching and

@@ -5,15 +5,12 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using Belbero.Contracts.Models;
 using Belbero.App.ViewModels;
 
 namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    private void InitializeComponent() => AvaloniaXamlLoader.Load(this);
-
     /// <summary>
     /// Large-arc flag 1 takes the long way between the two points, leaving a gap at the top for the
     /// stem.

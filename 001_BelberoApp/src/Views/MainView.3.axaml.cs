@@ -18,7 +18,7 @@ public partial class MainView : UserControl
     /// <summary>
     /// Holds the factory that creates the service row template used inside this view.
     /// </summary>
-    private class XamlBuildClosure
+    private partial class XamlBuildClosure
     {
         /// <summary>
         /// Builds one service row as a bordered card holding a four-column grid: dot, text stack,

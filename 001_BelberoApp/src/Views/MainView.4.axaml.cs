@@ -5,13 +5,12 @@ using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Belbero.App.ViewModels;
+using Belbero.Contracts;
 
 namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    public MainView() => InitializeComponent();
-
     private partial class XamlBuildClosure
     {
         /// <summary>
@@ -41,17 +40,17 @@ public partial class MainView : UserControl
             };
             grid.Children.Add(value);
             Grid.SetColumn(value, 1);
-            value.Bind(TextBlock.TextProperty, new Binding("Value"));
+            value.Bind(TextBlock.TextProperty, new Binding("StateText"));
             value.Classes.Add("sub");
 
             var action = new Button { FontSize = 11 };
             grid.Children.Add(action);
             Grid.SetColumn(action, 2);
-            action.Bind(ContentControl.ContentProperty, new Binding("ActionText"));
+            action.Bind(ContentControl.ContentProperty, new Binding("ButtonText"));
             action.Classes.Add("icon");
             // The row's DataContext is the entry itself, so the command must come from the view
             // model of the enclosing ItemsControl.
-            action.Bind(Button.CommandProperty, ParentCommand("RunActionCommand"));
+            action.Bind(Button.CommandProperty, ParentCommand("ToggleComponentCommand"));
             // An empty binding passes the entry itself as the command parameter, so the command
             // knows which row was clicked.
             action.Bind(Button.CommandParameterProperty, new Binding());
@@ -110,7 +109,7 @@ public partial class MainView : UserControl
 
         public static object BuildDeviceTemplate(IServiceProvider services)
         {
-            return new FuncDataTemplate<DeviceTileVm>((_, _) => (Control)BuildView(services));
+            return new FuncDataTemplate<HomebridgeDevice>((_, _) => (Control)BuildDeviceTile(services));
         }
 
         /// <summary>

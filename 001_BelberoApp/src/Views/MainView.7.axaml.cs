@@ -21,23 +21,6 @@ namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    /// <summary>
-    /// Hides the third column of the info grid on narrow cards. Indexing [2] throws unless the grid
-    /// already has at least three column definitions when it loads.
-    /// </summary>
-    void OnAdaptiveGridLoaded(object? s, RoutedEventArgs e)
-    {
-        if (s is not Grid g) return;
-        // The column is sized to its content at widths of 860 or more, and is given a fixed width
-        // of zero below that. For example, a width of 859 collapses it, and 860 restores it.
-        void apply() => g.ColumnDefinitions[2].Width = g.Bounds.Width >= 860
-            ? new GridLength(0, GridUnitType.Auto) : new GridLength(0);
-        // This runs once right away, so the first layout is already correct. After that it runs
-        // again on every Bounds change, so the grid keeps adapting while the window is resized.
-        apply();
-        g.PropertyChanged += (_, a) => { if (a.Property == BoundsProperty) apply(); };
-    }
-
     private partial class XamlBuildClosure
     {
         /// <summary>
@@ -216,7 +199,7 @@ public partial class MainView : UserControl
 
             var devices = new ItemsControl
             {
-                ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)BuildDeviceTemplate(sp)),
+                ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)BuildSurface2Card(sp)),
             };
             devices.Bind(ItemsControl.ItemsSourceProperty, BindingFor(sp, XamlIlHelpers.AccountCardDevicesProperty()));
             // The device list and the no-devices text read the same flag, one of them inverted.
@@ -240,8 +223,8 @@ public partial class MainView : UserControl
 
             var services = new ItemsControl
             {
-                ItemsPanel = new FuncTemplate<Panel>(() => (Panel)BuildServicesItemsPanel(sp)),
-                ItemTemplate = new FuncDataTemplate<StreamingService>((_, _) => (Control)BuildServiceTemplate(sp)),
+                ItemsPanel = new FuncTemplate<Panel>(() => (Panel)BuildWrapPanelHost(sp)),
+                ItemTemplate = new FuncDataTemplate<StreamingService>((_, _) => (Control)BuildRemovableAccountCard(sp)),
             };
             services.Bind(ItemsControl.ItemsSourceProperty, BindingFor(sp, XamlIlHelpers.AccountCardServicesProperty()));
             servicesPanel.Children.Add(services);
@@ -274,7 +257,7 @@ public partial class MainView : UserControl
             accessOn.Add(new Setter(TemplatedControl.BackgroundProperty, Resource(sp, "SurfaceHi")));
             access.Styles.Add(accessOn);
 
-            access.ItemsPanel = new FuncTemplate<Panel>(() => (Panel)BuildAccessItemsPanel(sp));
+            access.ItemsPanel = new FuncTemplate<Panel>(() => (Panel)BuildWrapPanelContainer(sp));
             // The template is typed to ServiceAccessVm, so the access items must be of that type
             // to render with it.
             access.ItemTemplate = new FuncDataTemplate<ServiceAccessVm>((_, _) => (Control)BuildAccessTemplate(sp));
@@ -304,6 +287,28 @@ public partial class MainView : UserControl
             actions.Children.Add(delete);
 
             return card;
+        }
+
+        /// <summary>
+        /// One household service on a guest's card: an "access" button, with "on" while the guest
+        /// may launch it; a click asks the agent to switch it.
+        /// </summary>
+        public static object BuildAccessTemplate(IServiceProvider sp)
+        {
+            var button = new Button { FontSize = 11, Margin = new Thickness(0, 0, 6, 6), Padding = new Thickness(9, 4, 9, 4) };
+            button.Classes.Add("access");
+            button.DataContextChanged += (_, _) =>
+            {
+                if (button.DataContext is not ServiceAccessVm item) return;
+                button.Content = $"{item.Service.Icon} {item.Service.Name}";
+                button.Classes.Set("on", item.Allowed);
+                item.PropertyChanged += (_, e) =>
+                {
+                    if (e.PropertyName == nameof(ServiceAccessVm.Allowed)) button.Classes.Set("on", item.Allowed);
+                };
+            };
+            button.Bind(Button.CommandProperty, new Binding(nameof(ServiceAccessVm.ToggleCommand)));
+            return button;
         }
     }
 }

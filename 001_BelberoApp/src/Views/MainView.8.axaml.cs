@@ -13,11 +13,6 @@ namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    public MainView()
-    {
-        this.DataContext = AppServices.MainViewModel;
-    }
-
     private partial class XamlBuildClosure
     {
         public static object BuildMainView(IServiceProvider serviceProvider)

@@ -10,12 +10,7 @@ namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    public MainView()
-    {
-        InitializeComponent();
-    }
-
-    private class XamlBuildClosure
+    private partial class XamlBuildClosure
     {
         /// <summary>
         /// Builds the card used for device or session entries; the service provider parameter is
@@ -130,14 +125,14 @@ public partial class MainView : UserControl
             };
             // Both this and the name binding resolve against each chip's data item; an item
             // lacking these properties leaves the text empty instead of throwing.
-            icon.Bind(TextBlock.TextProperty, new Binding("StreamingServiceIcon"));
+            icon.Bind(TextBlock.TextProperty, new Binding("Icon"));
 
             var name = new TextBlock
             {
                 FontSize = 11,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            name.Bind(TextBlock.TextProperty, new Binding("StreamingServiceName"));
+            name.Bind(TextBlock.TextProperty, new Binding("Name"));
             name.Bind(TextBlock.ForegroundProperty, name.GetResourceObservable("Ink"));
 
             var removeButton = new Button

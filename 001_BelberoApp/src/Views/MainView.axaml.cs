@@ -23,6 +23,8 @@ public partial class MainView : UserControl
     public MainView()
     {
         InitializeComponent();
+        // The media cards' placeholder icon (MainView.13) reads this key.
+        Resources["IcoTv"] = BuildCardIconGeometry();
 
         // Layout adaptativo real: el shell alterna la clase `narrow` y redefine
         // los grids adaptativos (entrada, splits, cabeceras repartidas).

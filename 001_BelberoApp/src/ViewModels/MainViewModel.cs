@@ -1,0 +1,89 @@
+using System.Collections.ObjectModel;
+using Avalonia.Data.Converters;
+using Avalonia.Media;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Belbero.App.Services;
+using Belbero.Contracts;
+
+namespace Belbero.App.ViewModels;
+
+/// <summary>
+/// The state of MainView. It creates the app's one BelberoClient and hands it to every section.
+/// </summary>
+public partial class MainViewModel : ViewModelBase
+{
+    /// <summary>"#RRGGBB" → Color, for the palette and favourite swatches; text that isn't a colour is transparent.</summary>
+    public static readonly IValueConverter HexToColor =
+        new FuncValueConverter<string?, Color>(hex => Color.TryParse(hex, out var c) ? c : Colors.Transparent);
+
+    public MainViewModel()
+    {
+        Client = new BelberoClient();
+        Devices = new DevicesViewModel(Client);
+    }
+
+    public BelberoClient Client { get; }
+
+    // ---------------- Lumières ----------------
+    public DevicesViewModel Devices { get; }
+    public ObservableCollection<SourceSlotVm> SourceSlots { get; } = new();
+    public ObservableCollection<SourceSlotVm> CameraSourcesFromConnections { get; } = new();
+    public ObservableCollection<SourceSlotVm> MicroSourcesFromConnections { get; } = new();
+    [ObservableProperty] private bool _belbeRoRunning;
+    [ObservableProperty] private string? _belbeRoSourceNom;
+    [ObservableProperty] private string? _belbeRoMicroSourceNom;
+    [ObservableProperty] private bool _hostPcRequis;
+    [ObservableProperty] private string _drufoHostPcInput = "";
+    [ObservableProperty] private bool _showCameraSources;
+    [ObservableProperty] private bool _showMicroSources;
+
+    // ---------------- Services ----------------
+    public ObservableCollection<ServiceItem> Services { get; } = new();
+    [ObservableProperty] private ServiceDetailViewModel? _detail;
+
+    /// <summary>Called by the detail after an action, so the list shows the new state.</summary>
+    public Task RefreshFromDetailAsync() => RefreshServicesAsync();
+
+    [RelayCommand]
+    private async Task RefreshServicesAsync()
+    {
+        IReadOnlyList<ServiceStatus> all;
+        try { all = await Client.GetServicesAsync(); }
+        catch { return; } // agent injoignable : la liste reste telle quelle
+        // Existing rows are updated in place, so their dot only recolours when the state changes.
+        foreach (var gone in Services.Where(s => all.All(a => a.Name != s.Name)).ToList()) Services.Remove(gone);
+        foreach (var s in all)
+        {
+            var row = Services.FirstOrDefault(x => x.Name == s.Name);
+            if (row is null) Services.Add(new ServiceItem(s));
+            else row.Update(s);
+        }
+    }
+
+    [RelayCommand]
+    private void OpenWeb(ServiceItem? service)
+    {
+        if (service?.WebUrl is { } url) PlatformServices.OpenUrl(url);
+    }
+
+    [RelayCommand]
+    private async Task OpenDetailsAsync(ServiceItem? service)
+    {
+        if (service is null) return;
+        Detail = new ServiceDetailViewModel(Client, service, this);
+        await Detail.LoadAsync();
+    }
+
+    [RelayCommand] private Task StartAsync(ServiceItem? service) => ServiceActionAsync(service, ServiceAction.Start);
+    [RelayCommand] private Task StopAsync(ServiceItem? service) => ServiceActionAsync(service, ServiceAction.Stop);
+    [RelayCommand] private Task RestartAsync(ServiceItem? service) => ServiceActionAsync(service, ServiceAction.Restart);
+
+    private async Task ServiceActionAsync(ServiceItem? service, ServiceAction action)
+    {
+        if (service is null) return;
+        try { await Client.ApplyActionAsync(service.Name, action); }
+        catch { /* agent injoignable */ }
+        await RefreshServicesAsync();
+    }
+}
