@@ -1,0 +1,295 @@
+// BelberoClient (the app's own class) against the plain stand-in for the Belbero agent (stubs/agent),
+// started in-process on a free loopback port. Each test checks what a change did to the next read,
+// on items no other test touches; the tests of one class run one after the other.
+#pragma warning disable xUnit1051 // the client calls run with their default tokens, as the app makes them
+using System.Net;
+using System.Net.Sockets;
+using Belbero.Agent;
+using Belbero.App.Services;
+using Belbero.Contracts;
+using Microsoft.AspNetCore.Builder;
+
+namespace Belbero.Tests;
+
+public sealed class AgentFixture : IAsyncLifetime
+{
+    public WebApplication App { get; private set; } = null!;
+    public string Url => App.Urls.First();
+
+    public async ValueTask InitializeAsync() => App = await AgentHost.StartAsync("--port", "0");
+    public ValueTask DisposeAsync() => App.DisposeAsync();
+
+    public BelberoClient Client(string key = "")
+    {
+        var c = new BelberoClient();
+        c.Configure(Url, key);
+        return c;
+    }
+}
+
+public sealed class AgentTests(AgentFixture agent) : IClassFixture<AgentFixture>
+{
+    readonly BelberoClient _c = agent.Client();
+
+    [Fact]
+    public async Task Services_actions_change_state_logs_and_project_health()
+    {
+        var all = await _c.GetServicesAsync();
+        Assert.Contains(all, s => s.Name == "dnsmasq.service");
+        Assert.Contains(all, s => s.Name == "homebridge.service");
+        Assert.Contains(all, s => s.State == ServiceState.Failed);
+
+        const string unit = "hyperion@kiosk.service";
+        var stop = await _c.ApplyActionAsync(unit, ServiceAction.Stop);
+        Assert.True(stop!.Success);
+        Assert.Equal((ServiceState.Inactive, "dead"), ((await _c.GetServiceAsync(unit))!.State, (await _c.GetServiceAsync(unit))!.SubState));
+        Assert.Contains("Stopped", (await _c.GetLogsAsync(unit))!.Lines[^1]);
+        Assert.Equal("degrade", (await _c.GetProjectsAsync()).Single(p => p.Id == "ambilight").Sante.Statut);
+
+        await _c.ApplyActionAsync(unit, ServiceAction.Restart);
+        Assert.Equal(ServiceState.Running, (await _c.GetServiceAsync(unit))!.State);
+        Assert.Single((await _c.GetLogsAsync(unit, 1))!.Lines);
+        Assert.Equal("ok", (await _c.GetProjectsAsync()).Single(p => p.Id == "ambilight").Sante.Statut);
+
+        Assert.False((await _c.ApplyActionAsync("nope.service", ServiceAction.Start))!.Success);
+        Assert.Null(await _c.GetServiceAsync("nope.service"));
+    }
+
+    [Fact]
+    public async Task Hyperion_and_Homebridge_controls_change_the_devices()
+    {
+        await _c.PostHyperionAsync(new HyperionControl("component_on", "AUDIO"));
+        await _c.PostHyperionAsync(new HyperionControl("brightness", "35"));
+        var h = (await _c.GetHyperionAsync())!;
+        Assert.True(h.Components.Single(x => x.Name == "AUDIO").Enabled);
+        Assert.Equal(35, h.Brightness);
+
+        var (configured, before) = await _c.GetHomebridgeAsync();
+        Assert.True(configured);
+        var plug = before.Single(d => d.UniqueId == "hb-prise-tv");
+        await _c.PostHomebridgeAsync(plug.UniqueId, new HomebridgeControl(!(plug.On ?? false)));
+        Assert.Equal(!(plug.On ?? false), (await _c.GetHomebridgeAsync()).Devices.Single(d => d.UniqueId == plug.UniqueId).On);
+    }
+
+    [Fact]
+    public async Task Light_controls_and_names_change_the_next_read()
+    {
+        await _c.PostWledControlAsync(new WledControl("10.20.0.42", true, 90, "#00ff80"));
+        var wled = (await _c.GetWledAsync()).Single(d => d.Ip == "10.20.0.42");
+        Assert.Equal((true, 90, "#00FF80"), (wled.On, wled.Brightness, wled.ColorHex));
+
+        var bulb = (await _c.GetGoveeAsync()).Single(d => d.Sku == "H6159");
+        await _c.PostGoveeAsync(new GoveeControl(bulb.Sku, bulb.Device, !(bulb.On ?? false), 15, null));
+        var after = (await _c.GetGoveeAsync()).Single(d => d.Sku == "H6159");
+        Assert.Equal((!(bulb.On ?? false), 15), (after.On ?? false, after.Brightness ?? 0));
+
+        await _c.PostPrefsAsync("10.20.0.42", new DevicePrefs("Cuisine"));
+        Assert.Equal("Cuisine", (await _c.GetPrefsAsync())["10.20.0.42"].Name);
+        await _c.PostPrefsAsync("10.20.0.42", new DevicePrefs(null));
+        Assert.False((await _c.GetPrefsAsync()).ContainsKey("10.20.0.42"));
+    }
+
+    [Fact]
+    public async Task Network_switches_vpn_and_adblock_refresh_show_on_the_next_read()
+    {
+        Assert.Contains((await _c.GetNetworkAsync())!.Devices, d => d.Ip == "10.20.0.31");
+        Assert.True(await _c.PostNetControlAsync(new NetControlRequest("10.20.0.31", "adblock", true)));
+        Assert.Contains("10.20.0.31", (await _c.GetNetControlAsync())!.Adblock);
+
+        var row = (await _c.GetThroughputAsync())!.Rows.Single(r => r.Ip == "10.20.0.31");
+        Assert.True(await _c.PostNetControlAsync(new NetControlRequest("10.20.0.31", "gateway", !row.OptedIn)));
+        Assert.Equal(!row.OptedIn, (await _c.GetThroughputAsync())!.Rows.Single(r => r.Ip == "10.20.0.31").OptedIn);
+        Assert.False(await _c.PostNetControlAsync(new NetControlRequest("10.20.0.31", "teleport", true)));
+
+        Assert.True(await _c.SetVpnAsync("wireguard", true));
+        Assert.True((await _c.GetNetGuardAsync())!.Wireguard.Active);
+        Assert.True(await _c.SetVpnAsync("wireguard", false));
+        Assert.False((await _c.GetNetGuardAsync())!.Wireguard.Active);
+
+        Assert.True(await _c.RefreshAdblockAsync());
+        Assert.Contains("refreshed", (await _c.GetLogsAsync("dnsmasq.service", 1))!.Lines[0]);
+    }
+
+    [Fact]
+    public async Task Licences_and_accounts_are_created_changed_and_removed()
+    {
+        var created = (await _c.CreateLicenseAsync("Tablette test", "invite"))!;
+        Assert.Contains(await _c.GetLicensesAsync(), l => l.Key == created.Key && l.Name == "Tablette test");
+        var byKey = agent.Client(created.Key);
+        Assert.Equal((MeStatus.Ok, "Tablette test"), ((await byKey.GetMeStatusAsync()).Status, (await byKey.GetMeAsync())!.Name));
+        Assert.True(await _c.RevokeLicenseAsync(created.Key));
+        Assert.DoesNotContain(await _c.GetLicensesAsync(), l => l.Key == created.Key);
+        Assert.Equal(MeStatus.Unauthorized, (await byKey.GetMeStatusAsync()).Status);
+        Assert.Null(await _c.CreateLicenseAsync("", "invite"));
+
+        Assert.Equal((true, (string?)null), await _c.RegisterAsync(agent.Url, "testeur", "pass-1", "t@example.org"));
+        var login = (await _c.LoginAsync(agent.Url, "testeur", "pass-1", "device-1"))!;
+        Assert.Equal("invite", login.Role);
+        Assert.Null(await _c.LoginAsync(agent.Url, "testeur", "wrong", ""));
+        var user = agent.Client(login.Token);
+        Assert.Equal(["device-1"], (await user.GetMyAccountAsync())!.Devices);
+        Assert.True(await user.ChangePasswordAsync("pass-1", "pass-2"));
+        Assert.NotNull(await _c.LoginAsync(agent.Url, "testeur", "pass-2", ""));
+
+        Assert.True(await _c.SetAccountRoleAsync("testeur", "admin"));
+        Assert.Equal("admin", (await _c.GetAccountsAsync()).Single(a => a.Username == "testeur").Role);
+        Assert.True(await _c.DeleteAccountAsync("testeur"));
+        Assert.DoesNotContain(await _c.GetAccountsAsync(), a => a.Username == "testeur");
+        Assert.Equal(MeStatus.Unauthorized, (await user.GetMeStatusAsync()).Status);
+    }
+
+    [Fact]
+    public async Task Streaming_services_access_and_integrations_change_the_next_read()
+    {
+        var disney = new StreamingService("disney", "Disney+", "disney", "com.disney.disneyplus");
+        Assert.True(await _c.SetHouseholdStreamingAsync("add", disney));
+        Assert.Contains((await _c.GetStreamingAsync())!.Household, s => s.Id == "disney");
+        Assert.True(await _c.SetStreamingAccessAsync("nina", "disney", true));
+        Assert.Contains("disney", (await _c.GetAccountsAsync()).Single(a => a.Username == "nina").AllowedServices!);
+
+        var deezer = new StreamingService("deezer", "Deezer", "deezer", "com.deezer.Deezer");
+        Assert.True(await _c.SetMineStreamingAsync("add", deezer));
+        Assert.Contains((await _c.GetMyAccountAsync())!.Services, s => s.Id == "deezer");
+        Assert.True(await _c.SetMineStreamingAsync("remove", deezer));
+        Assert.DoesNotContain((await _c.GetStreamingAsync())!.Mine, s => s.Id == "deezer");
+
+        Assert.False((await _c.GetConfigAsync())!.BrevoConfigured);
+        Assert.True(await _c.SetConfigAsync(new() { ["brevo_api_key"] = "k" }));
+        Assert.True((await _c.GetConfigAsync())!.BrevoConfigured);
+    }
+
+    [Fact]
+    public async Task Box_actions_change_the_box()
+    {
+        const string mac = "5e:11:22:33:44:55";
+        Assert.True(await _c.PostBoxActionAsync(new BoxActionRequest("rename", mac, null, "Tel-Sam", null, null, null, null, null)));
+        Assert.Equal("Tel-Sam", (await _c.GetBoxAsync())!.Devices.Single(d => d.Mac == mac).Name);
+
+        Assert.True(await _c.PostBoxActionAsync(new BoxActionRequest("pin", mac, "10.20.0.60", null, null, null, null, null, null)));
+        var pinned = (await _c.GetBoxAsync())!;
+        Assert.Contains(pinned.Dhcp.Reservations, r => r.Mac == mac && r.Ip == "10.20.0.60");
+        Assert.Equal("10.20.0.60", pinned.Devices.Single(d => d.Mac == mac).Ip);
+        Assert.True(await _c.PostBoxActionAsync(new BoxActionRequest("unpin", mac, null, null, null, null, null, null, null)));
+        Assert.DoesNotContain((await _c.GetBoxAsync())!.Dhcp.Reservations, r => r.Mac == mac);
+
+        Assert.True(await _c.PostBoxActionAsync(new BoxActionRequest("add_pf", null, null, "Web", "TCP", 8443, "10.20.0.2", 443, null)));
+        var pf = (await _c.GetBoxAsync())!.PortForwards.Single(p => p.ExternalPort == 8443);
+        Assert.False(await _c.PostBoxActionAsync(new BoxActionRequest("add_pf", null, null, "Web", "TCP", 8443, "10.20.0.2", 443, null)));
+        Assert.True(await _c.PostBoxActionAsync(new BoxActionRequest("delete_pf", null, null, null, null, null, null, null, pf.Id)));
+        Assert.DoesNotContain((await _c.GetBoxAsync())!.PortForwards, p => p.Id == pf.Id);
+    }
+
+    [Fact]
+    public async Task AppleTv_Xgimi_power_and_Bambu_commands_change_their_state()
+    {
+        Assert.True(await _c.SetPowerAsync(false));
+        Assert.False((await _c.GetAppleTvAsync())!.On);
+        Assert.False((await _c.GetXgimiAsync())!.On);
+        Assert.True(await _c.SetPowerAsync(true));
+        await _c.PostAppleTvCommandAsync(new AppleTvCommand("home"));
+        Assert.Equal((true, (string?)null), ((await _c.GetAppleTvAsync())!.On, (await _c.GetAppleTvAsync())!.App));
+
+        var volume = (await _c.GetXgimiAsync())!.Volume;
+        Assert.True(await _c.PostXgimiCommandAsync("voldown"));
+        Assert.Equal(volume - 1, (await _c.GetXgimiAsync())!.Volume);
+        Assert.False(await _c.PostXgimiCommandAsync("warp"));
+
+        Assert.Equal("RUNNING", (await _c.GetBambuAsync())!.State);
+        await _c.PostBambuCommandAsync(new BambuCommand("pause"));
+        Assert.Equal("PAUSE", (await _c.GetBambuAsync())!.State);
+        await _c.PostBambuCommandAsync(new BambuCommand("resume"));
+        Assert.Equal("RUNNING", (await _c.GetBambuAsync())!.State);
+        Assert.Equal([0x89, 0x50, 0x4E, 0x47], (await _c.GetBambuCameraAsync())![..4]);
+    }
+
+    [Fact]
+    public async Task Sound_answers_404_so_the_client_falls_back_to_the_Xgimi_key()
+    {
+        await _c.SetPowerAsync(true);
+        var volume = (await _c.GetXgimiAsync())!.Volume;
+        Assert.True(await _c.SoundAsync("up"));
+        Assert.Equal(volume + 1, (await _c.GetXgimiAsync())!.Volume);
+        Assert.False(await _c.SoundSetAsync(10));
+    }
+
+    [Fact]
+    public async Task Exec_runs_the_command_on_this_machine()
+    {
+        var r = (await _c.ExecAsync("echo belbero-$((20 + 22)); exit 3"))!;
+        Assert.Equal((3, "belbero-42\n"), (r.ExitCode, r.Output));
+    }
+
+    [Fact]
+    public async Task Media_search_filters_by_kind_and_launch_answers_for_the_item()
+    {
+        var dune = (await _c.SearchMediaAsync("dune"))!;
+        Assert.Equal(2, dune.Films.Count);
+        Assert.Equal((0, 1, 1), (dune.Tv.Count, dune.Youtube.Count, dune.Music.Count));
+        Assert.Empty((await _c.SearchMediaAsync("zzzz"))!.Films);
+
+        var arcane = (await _c.SearchMediaAsync("arcane"))!.Tv.Single();
+        Assert.Equal("Netflix", arcane.HouseholdProvider);
+        Assert.StartsWith(agent.Url + "/", arcane.ImageUrl);
+        using var http = new HttpClient();
+        Assert.Equal([0x89, 0x50, 0x4E, 0x47], (await http.GetByteArrayAsync(arcane.ImageUrl))[..4]);
+
+        var launch = (await _c.LaunchMediaAsync(new MediaLaunchRequest(arcane.Kind, arcane.Id, arcane.Title)))!;
+        Assert.Equal((true, "Netflix", false), (launch.Success, launch.App, launch.Searched));
+        Assert.Equal("Arcane", (await _c.GetAppleTvAsync())!.Title);
+        Assert.False((await _c.LaunchMediaAsync(new MediaLaunchRequest("movie", "nope")))!.Success);
+    }
+
+    [Fact]
+    public async Task Speed_test_and_metrics_measure_this_machine()
+    {
+        Assert.True(await _c.PingAsync());
+        var s = (await _c.RunSpeedTestAsync())!;
+        Assert.True(s.DownloadMbps > 0 && s.UploadMbps > 0 && s.LatencyMs >= 0);
+        var m = (await _c.GetMetricsAsync())!;
+        Assert.True(m.UptimeSeconds > 0 && m.MemoryPercent is > 0 and <= 100 && m.DiskPercent is >= 0 and <= 100 && m.CpuPercent is >= 0 and <= 100);
+    }
+
+    [Fact]
+    public async Task Keys_no_key_is_the_owner_and_a_rejected_key_is_Unauthorized()
+    {
+        Assert.Equal((MeStatus.Ok, "owner"), ((await _c.GetMeStatusAsync()).Status, (await _c.GetMeAsync())!.Role));
+        Assert.Equal(MeStatus.Unauthorized, (await agent.Client("not-a-key").GetMeStatusAsync()).Status);
+    }
+
+    [Fact]
+    public async Task A_refused_registration_gives_its_message()
+    {
+        Assert.Equal((false, "Identifiant déjà pris ou invalide."), await _c.RegisterAsync(agent.Url, "alex", "whatever", ""));
+    }
+
+    [Fact]
+    public async Task Unconfigured_Homebridge_and_Govee_answer_501()
+    {
+        await using var app = await AgentHost.StartAsync("--port", "0", "--unconfigured", "homebridge,govee");
+        var c = new BelberoClient();
+        c.Configure(app.Urls.First(), "");
+        Assert.Equal((false, 0), ((await c.GetHomebridgeAsync()).Configured, (await c.GetHomebridgeAsync()).Devices.Count));
+        Assert.Empty(await c.GetGoveeAsync());
+    }
+
+    [Fact]
+    public async Task An_unreachable_agent_gives_the_empty_answers()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop(); // nothing listens there now
+        var c = new BelberoClient();
+        c.Configure("127.0.0.1:" + port, "");
+        Assert.False(await c.PingAsync());
+        Assert.Equal(MeStatus.Unreachable, (await c.GetMeStatusAsync()).Status);
+        Assert.Null(await c.GetNetworkAsync());
+        Assert.Null(await c.SearchMediaAsync("dune"));
+        Assert.Empty(await c.GetLicensesAsync());
+        Assert.Empty(await c.GetPrefsAsync());
+        Assert.Equal((true, 0), ((await c.GetHomebridgeAsync()).Configured, (await c.GetHomebridgeAsync()).Devices.Count));
+        Assert.Equal((false, "Agent injoignable."), await c.RegisterAsync("127.0.0.1:" + port, "x", "y", ""));
+        Assert.Equal(-1, (await c.ExecAsync("true"))!.ExitCode);
+        await Assert.ThrowsAnyAsync<HttpRequestException>(() => c.GetServicesAsync());
+    }
+}
