@@ -34,6 +34,7 @@ public class App : Application
             singleView.MainView = new MainView { DataContext = vm };
         }
 
+        _ = vm.LoadAsync();
         base.OnFrameworkInitializationCompleted();
     }
 }

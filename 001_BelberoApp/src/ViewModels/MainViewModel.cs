@@ -25,6 +25,12 @@ public partial class MainViewModel : ViewModelBase
 
     public BelberoClient Client { get; }
 
+    /// <summary>Loads every section from the agent; the app runs it once at start.</summary>
+    public async Task LoadAsync()
+    {
+        await RefreshServicesAsync();
+    }
+
     // ---------------- Lumières ----------------
     public DevicesViewModel Devices { get; }
     public ObservableCollection<SourceSlotVm> SourceSlots { get; } = new();
