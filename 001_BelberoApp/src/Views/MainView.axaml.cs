@@ -3,8 +3,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using Avalonia.Markup.Xaml.XamlIl.Runtime;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
@@ -22,6 +25,7 @@ public partial class MainView : UserControl
 
     public MainView()
     {
+        _builderServices = new BuilderServices(this);
         InitializeComponent();
         // The media cards' placeholder icon (MainView.13) reads this key.
         Resources["IcoTv"] = BuildCardIconGeometry();
@@ -53,6 +57,29 @@ public partial class MainView : UserControl
                         logsScroll.Offset.X, logsScroll.Extent.Height), DispatcherPriority.Background);
             };
     }
+
+    /// <summary>
+    /// What the XamlBuildClosure builders ask of their service provider: this view as the root
+    /// object, and a parent stack (the view, then the application) where static resources are found.
+    /// </summary>
+    private sealed class BuilderServices(MainView view)
+        : IServiceProvider, IRootObjectProvider, IAvaloniaXamlIlParentStackProvider
+    {
+        public object RootObject => view;
+        public object IntermediateRootObject => view;
+        public IEnumerable<object> Parents => Application.Current is { } app ? [view, app] : [view];
+        public object? GetService(Type serviceType) => serviceType.IsInstanceOfType(this) ? this : null;
+    }
+
+    private readonly BuilderServices _builderServices;
+
+    /// <summary>An item template whose control is made by one of the XamlBuildClosure builders.</summary>
+    private IDataTemplate ItemTemplate(Func<IServiceProvider, object> build) =>
+        new FuncDataTemplate<object>((_, _) => (Control)build(_builderServices));
+
+    /// <summary>An items panel made by one of the XamlBuildClosure builders.</summary>
+    private ITemplate<Panel?> ItemsPanel(Func<IServiceProvider, object> build) =>
+        new FuncTemplate<Panel?>(() => (Panel)build(_builderServices));
 
     // Definición de columnas/filas de cada grid adaptativo (escritorio y
     // estrecho). Al cambiar de ancho se reaplican sobre los grids con clase.
