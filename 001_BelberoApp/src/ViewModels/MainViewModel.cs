@@ -21,6 +21,7 @@ public partial class MainViewModel : ViewModelBase
     {
         Client = new BelberoClient();
         Devices = new DevicesViewModel(Client);
+        Media = new MediaViewModel(Client);
     }
 
     public BelberoClient Client { get; }
@@ -92,4 +93,7 @@ public partial class MainViewModel : ViewModelBase
         catch { /* agent injoignable */ }
         await RefreshServicesAsync();
     }
+
+    // ---------------- Médias ----------------
+    public MediaViewModel Media { get; }
 }

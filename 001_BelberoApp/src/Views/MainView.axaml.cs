@@ -27,6 +27,13 @@ public partial class MainView : UserControl
     {
         _builderServices = new BuilderServices(this);
         InitializeComponent();
+        // Médias : les quatre listes de résultats
+        MediaFilms.ItemTemplate = (IDataTemplate)XamlBuildClosure.BuildMediaResultTemplate(_builderServices);
+        MediaSeries.ItemTemplate = MediaYoutube.ItemTemplate = MediaMusic.ItemTemplate = MediaFilms.ItemTemplate;
+        MediaFilms.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildFirstWrapPanel);
+        MediaSeries.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildSecondWrapPanel);
+        MediaYoutube.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildThirdWrapPanel);
+        MediaMusic.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildFourthWrapPanel);
         // The media cards' placeholder icon (MainView.13) reads this key.
         Resources["IcoTv"] = BuildCardIconGeometry();
 
