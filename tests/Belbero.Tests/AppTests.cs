@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using Avalonia.iOS;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Belbero.App.ViewModels;
@@ -31,6 +32,16 @@ public class AppTests
         Assert.IsAssignableFrom<IBrush>(window.Background);
         Assert.True(view.TryFindResource("IcoTv", out var ico) && ico is Geometry);
         window.Close();
+    }
+
+    [AvaloniaFact]
+    public void Single_view_start_gives_MainView_the_shared_view_model()
+    {
+        // App takes its single-view branch as the iOS head's host (stubs/ios) gives it.
+        var lifetime = new SingleViewLifetime();
+        new Belbero.App.App { ApplicationLifetime = lifetime }.OnFrameworkInitializationCompleted();
+        var view = Assert.IsType<MainView>(lifetime.MainView);
+        Assert.IsType<MainViewModel>(view.DataContext);
     }
 
     [AvaloniaFact]
