@@ -5,9 +5,10 @@ using Avalonia.Headless;
 
 namespace Belbero.Tests;
 
-/// <summary>The app itself on the headless platform.</summary>
+/// <summary>The app itself on the headless platform, drawn with Skia so frames can be captured.</summary>
 public static class TestApp
 {
     public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<Belbero.App.App>()
-        .UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        .UseSkia()
+        .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
 }
