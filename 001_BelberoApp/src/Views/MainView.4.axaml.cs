@@ -3,6 +3,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Layout;
 using Belbero.App.ViewModels;
 using Belbero.Contracts;
@@ -88,7 +89,9 @@ public partial class MainView : UserControl
 
             var status = new TextBlock();
             texts.Children.Add(status);
-            status.Bind(TextBlock.TextProperty, new Binding("Status"));
+            // A HomebridgeDevice has no status text: it is read from its On and Brightness.
+            status.Bind(TextBlock.TextProperty, new Binding { Converter = new FuncValueConverter<HomebridgeDevice, string>(d =>
+                d?.On is not { } on ? "état inconnu" : !on ? "éteint" : d.Brightness is { } b ? $"allumé · {b} %" : "allumé") });
             status.Classes.Add("sub");
 
             var toggle = new Button
