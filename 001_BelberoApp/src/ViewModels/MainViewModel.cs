@@ -81,6 +81,9 @@ public partial class MainViewModel : ViewModelBase
         await Detail.LoadAsync();
     }
 
+    /// <summary>Back from the detail to the services list.</summary>
+    [RelayCommand] private void CloseDetail() => Detail = null;
+
     [RelayCommand] private Task StartAsync(ServiceItem? service) => ServiceActionAsync(service, ServiceAction.Start);
     [RelayCommand] private Task StopAsync(ServiceItem? service) => ServiceActionAsync(service, ServiceAction.Stop);
     [RelayCommand] private Task RestartAsync(ServiceItem? service) => ServiceActionAsync(service, ServiceAction.Restart);
@@ -92,4 +95,5 @@ public partial class MainViewModel : ViewModelBase
         catch { /* agent injoignable */ }
         await RefreshServicesAsync();
     }
+
 }

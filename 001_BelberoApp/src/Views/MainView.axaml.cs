@@ -27,6 +27,10 @@ public partial class MainView : UserControl
     {
         _builderServices = new BuilderServices(this);
         InitializeComponent();
+        // Services: the service rows (MainView.3), the Hyperion component rows and the Homebridge tiles (MainView.4).
+        ServicesList.ItemTemplate = ItemTemplate(XamlBuildClosure.Build_10);
+        HyComponentsList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildMainGrid);
+        HbDevicesList.ItemTemplate = (IDataTemplate)XamlBuildClosure.BuildDeviceTemplate(_builderServices);
         // The media cards' placeholder icon (MainView.13) reads this key.
         Resources["IcoTv"] = BuildCardIconGeometry();
 
