@@ -96,4 +96,22 @@ public partial class MainViewModel : ViewModelBase
         await RefreshServicesAsync();
     }
 
+    // ---------------- Terminal ----------------
+    [ObservableProperty] private string _terminalCommand = "";
+    [ObservableProperty] private string _terminalOutput = "";
+
+    /// <summary>
+    /// Runs the command on the agent and appends its line, its output and, when not 0, its exit
+    /// code to the terminal; an empty command sends nothing.
+    /// </summary>
+    [RelayCommand]
+    private async Task RunTerminalAsync()
+    {
+        var command = TerminalCommand.Trim();
+        if (command.Length == 0) return;
+        TerminalCommand = "";
+        var r = await Client.ExecAsync(command);
+        var output = r?.Output.TrimEnd('\n') is { Length: > 0 } o ? o + "\n" : "";
+        TerminalOutput += $"$ {command}\n{output}" + (r is { ExitCode: not 0 } ? $"(code de sortie {r.ExitCode})\n" : "");
+    }
 }
