@@ -6,7 +6,7 @@ using Belbero.Contracts;
 namespace Belbero.App.ViewModels;
 
 /// <summary>One account card of the accounts section (MainView.7's BuildRootView).</summary>
-public partial class AccountCardVm : ObservableObject
+public partial class AccountCardVm : ExpandableCardVm
 {
     private readonly BelberoClient _client;
     private readonly Func<Task> _reload;
@@ -44,12 +44,6 @@ public partial class AccountCardVm : ObservableObject
     public IReadOnlyList<string> RoleChoices { get; } = new[] { "owner", "admin", "invite" };
 
     [ObservableProperty] private string _selectedRole;
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(Chevron))]
-    private bool _isExpanded;
-    public string Chevron => IsExpanded ? "▾" : "▸";
-
-    [RelayCommand] private void Toggle() => IsExpanded = !IsExpanded;
 
     [RelayCommand]
     private async Task ApplyRoleAsync()

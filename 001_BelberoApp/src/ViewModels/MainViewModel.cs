@@ -29,6 +29,7 @@ public partial class MainViewModel : ViewModelBase
     public async Task LoadAsync()
     {
         await RefreshServicesAsync();
+        await Task.WhenAll(RefreshLicensesAsync(), RefreshStreamingAsync());
     }
 
     // ---------------- Lumières ----------------
@@ -91,5 +92,54 @@ public partial class MainViewModel : ViewModelBase
         try { await Client.ApplyActionAsync(service.Name, action); }
         catch { /* agent injoignable */ }
         await RefreshServicesAsync();
+    }
+
+    // ---------------- Licences, comptes, streaming ----------------
+    public ObservableCollection<LicenseCardVm> Licenses { get; } = new();
+    /// <summary>The roles a new licence can take (the licRow's role choice).</summary>
+    public IReadOnlyList<string> LicenseRoles { get; } = new[] { "invite", "admin" };
+    [ObservableProperty] private string _newLicenseName = "";
+    [ObservableProperty] private string _newLicenseRole = "invite";
+
+    private async Task RefreshLicensesAsync()
+    {
+        var all = await Client.GetLicensesAsync();
+        Licenses.Clear();
+        foreach (var l in all) Licenses.Add(new LicenseCardVm(Client, l, RefreshLicensesAsync));
+    }
+
+    /// <summary>The licRow's button: an empty name sends nothing; the new licence opens on its key.</summary>
+    [RelayCommand]
+    private async Task CreateLicenseAsync()
+    {
+        if (string.IsNullOrWhiteSpace(NewLicenseName)) return;
+        if (await Client.CreateLicenseAsync(NewLicenseName.Trim(), NewLicenseRole) is not { } created) return;
+        NewLicenseName = "";
+        await RefreshLicensesAsync();
+        if (Licenses.FirstOrDefault(l => l.Key == created.Key) is { } card) card.IsExpanded = true;
+    }
+
+    public ObservableCollection<AccountCardVm> Accounts { get; } = new();
+
+    private async Task RefreshAccountsAsync()
+    {
+        var all = await Client.GetAccountsAsync();
+        Accounts.Clear();
+        foreach (var a in all) Accounts.Add(new AccountCardVm(Client, a, HouseholdStreaming.Services, RefreshAccountsAsync));
+    }
+
+    public StreamingListVm HouseholdStreaming => _householdStreaming ??= new((a, s) => Client.SetHouseholdStreamingAsync(a, s), RefreshStreamingAsync);
+    public StreamingListVm MineStreaming => _mineStreaming ??= new((a, s) => Client.SetMineStreamingAsync(a, s), RefreshStreamingAsync);
+    private StreamingListVm? _householdStreaming, _mineStreaming;
+
+    /// <summary>Reloads both streaming lists, then the accounts, whose guest access lists the household's services.</summary>
+    private async Task RefreshStreamingAsync()
+    {
+        if (await Client.GetStreamingAsync() is { } registry)
+        {
+            HouseholdStreaming.Services = registry.Household;
+            MineStreaming.Services = registry.Mine;
+        }
+        await RefreshAccountsAsync();
     }
 }

@@ -27,6 +27,13 @@ public partial class MainView : UserControl
     {
         _builderServices = new BuilderServices(this);
         InitializeComponent();
+        // Licences, comptes, streaming : cartes et puces des XamlBuildClosure.
+        LicenseList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildMainView);
+        AccountList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildRootView);
+        foreach (var list in new[] { HouseholdServices, MineServices, HouseholdAddable, MineAddable })
+            list.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildWrapPanelHost);
+        HouseholdServices.ItemTemplate = MineServices.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildRemovableAccountCard);
+        HouseholdAddable.ItemTemplate = MineAddable.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildButtonContent);
         // The media cards' placeholder icon (MainView.13) reads this key.
         Resources["IcoTv"] = BuildCardIconGeometry();
 
