@@ -38,6 +38,13 @@ public partial class MainView : UserControl
         ServicesList.ItemTemplate = ItemTemplate(XamlBuildClosure.Build_10);
         HyComponentsList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildMainGrid);
         HbDevicesList.ItemTemplate = (IDataTemplate)XamlBuildClosure.BuildDeviceTemplate(_builderServices);
+        // Licences, comptes, streaming : cartes et puces des XamlBuildClosure.
+        LicenseList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildMainView);
+        AccountList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildRootView);
+        foreach (var list in new[] { HouseholdServices, MineServices, HouseholdAddable, MineAddable })
+            list.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildWrapPanelHost);
+        HouseholdServices.ItemTemplate = MineServices.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildRemovableAccountCard);
+        HouseholdAddable.ItemTemplate = MineAddable.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildButtonContent);
         // The media cards' placeholder icon (MainView.13) reads this key.
         Resources["IcoTv"] = BuildCardIconGeometry();
 
