@@ -29,6 +29,7 @@ public partial class MainViewModel : ViewModelBase
     public async Task LoadAsync()
     {
         await RefreshServicesAsync();
+        await RefreshNetworkAsync();
     }
 
     // ---------------- Lumières ----------------
@@ -91,5 +92,25 @@ public partial class MainViewModel : ViewModelBase
         try { await Client.ApplyActionAsync(service.Name, action); }
         catch { /* agent injoignable */ }
         await RefreshServicesAsync();
+    }
+
+    // ---------------- Réseau ----------------
+    public ObservableCollection<NetDeviceVm> Network { get; } = new();
+
+    /// <summary>Reads the network section: devices, prefs, switches and throughput; cards are updated in place (by IP).</summary>
+    private async Task RefreshNetworkAsync()
+    {
+        if (await Client.GetNetworkAsync() is not { } net) return; // agent injoignable
+        var prefs = await Client.GetPrefsAsync();
+        var ctl = await Client.GetNetControlAsync();
+        var rows = (await Client.GetThroughputAsync())?.Rows ?? [];
+        double maxRx = rows.Select(r => r.RxRate).DefaultIfEmpty().Max(), maxTx = rows.Select(r => r.TxRate).DefaultIfEmpty().Max();
+        foreach (var gone in Network.Where(n => net.Devices.All(d => d.Ip != n.Ip)).ToList()) Network.Remove(gone);
+        foreach (var d in net.Devices)
+        {
+            var card = Network.FirstOrDefault(n => n.Ip == d.Ip);
+            if (card is null) Network.Add(card = new NetDeviceVm(Client, RefreshNetworkAsync, d.Ip));
+            card.Update(d, prefs, ctl, rows.FirstOrDefault(r => r.Ip == d.Ip), maxRx, maxTx);
+        }
     }
 }

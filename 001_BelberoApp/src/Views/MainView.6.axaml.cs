@@ -185,7 +185,7 @@ public partial class MainView : UserControl
                 },
                 new ProgressBar
                 {
-                    [Grid.ColumnProperty] = 1, Minimum = 0, Maximum = 1,
+                    [Grid.ColumnProperty] = 1, Minimum = 0, Maximum = 1, MinWidth = 0,
                     [!RangeBase.ValueProperty] = new Binding(fraction),
                     Height = 6, Foreground = new ImmutableSolidColorBrush(color),
                 },

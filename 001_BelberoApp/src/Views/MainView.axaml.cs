@@ -27,6 +27,8 @@ public partial class MainView : UserControl
     {
         _builderServices = new BuilderServices(this);
         InitializeComponent();
+        // Network: its list takes its cards from the XamlBuildClosure builders.
+        NetworkList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildRoot);
         // The media cards' placeholder icon (MainView.13) reads this key.
         Resources["IcoTv"] = BuildCardIconGeometry();
 
