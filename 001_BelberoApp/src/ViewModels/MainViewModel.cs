@@ -29,7 +29,7 @@ public partial class MainViewModel : ViewModelBase
     public async Task LoadAsync()
     {
         await RefreshServicesAsync();
-        await RefreshNetworkAsync();
+        await Task.WhenAll(RefreshNetworkAsync(), Box.LoadAsync());
     }
 
     // ---------------- Lumières ----------------
@@ -113,4 +113,8 @@ public partial class MainViewModel : ViewModelBase
             card.Update(d, prefs, ctl, rows.FirstOrDefault(r => r.Ip == d.Ip), maxRx, maxTx);
         }
     }
+
+    // ---------------- Box ----------------
+    private BoxViewModel? _box;
+    public BoxViewModel Box => _box ??= new BoxViewModel(Client);
 }

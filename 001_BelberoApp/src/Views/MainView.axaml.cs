@@ -27,8 +27,11 @@ public partial class MainView : UserControl
     {
         _builderServices = new BuilderServices(this);
         InitializeComponent();
-        // Network: its list takes its cards from the XamlBuildClosure builders.
+        // Network and box: their lists take their cards and rows from the XamlBuildClosure builders.
         NetworkList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildRoot);
+        BoxDeviceList.ItemTemplate = (IDataTemplate)XamlBuildClosure.BuildItemTemplate(_builderServices);
+        BoxDeviceList.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildFirstWrapPanel);
+        PortForwardList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildStatusGrid);
         // The media cards' placeholder icon (MainView.13) reads this key.
         Resources["IcoTv"] = BuildCardIconGeometry();
 
