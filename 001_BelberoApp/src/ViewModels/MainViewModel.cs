@@ -31,6 +31,7 @@ public partial class MainViewModel : ViewModelBase
     {
         await RefreshServicesAsync();
         await Task.WhenAll(RefreshLicensesAsync(), RefreshStreamingAsync());
+        await Task.WhenAll(RefreshNetworkAsync(), Box.LoadAsync());
     }
 
     // ---------------- Lumières ----------------
@@ -167,4 +168,28 @@ public partial class MainViewModel : ViewModelBase
         }
         await RefreshAccountsAsync();
     }
+
+    // ---------------- Réseau ----------------
+    public ObservableCollection<NetDeviceVm> Network { get; } = new();
+
+    /// <summary>Reads the network section: devices, prefs, switches and throughput; cards are updated in place (by IP).</summary>
+    private async Task RefreshNetworkAsync()
+    {
+        if (await Client.GetNetworkAsync() is not { } net) return; // agent injoignable
+        var prefs = await Client.GetPrefsAsync();
+        var ctl = await Client.GetNetControlAsync();
+        var rows = (await Client.GetThroughputAsync())?.Rows ?? [];
+        double maxRx = rows.Select(r => r.RxRate).DefaultIfEmpty().Max(), maxTx = rows.Select(r => r.TxRate).DefaultIfEmpty().Max();
+        foreach (var gone in Network.Where(n => net.Devices.All(d => d.Ip != n.Ip)).ToList()) Network.Remove(gone);
+        foreach (var d in net.Devices)
+        {
+            var card = Network.FirstOrDefault(n => n.Ip == d.Ip);
+            if (card is null) Network.Add(card = new NetDeviceVm(Client, RefreshNetworkAsync, d.Ip));
+            card.Update(d, prefs, ctl, rows.FirstOrDefault(r => r.Ip == d.Ip), maxRx, maxTx);
+        }
+    }
+
+    // ---------------- Box ----------------
+    private BoxViewModel? _box;
+    public BoxViewModel Box => _box ??= new BoxViewModel(Client);
 }

@@ -45,6 +45,11 @@ public partial class MainView : UserControl
             list.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildWrapPanelHost);
         HouseholdServices.ItemTemplate = MineServices.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildRemovableAccountCard);
         HouseholdAddable.ItemTemplate = MineAddable.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildButtonContent);
+        // Network and box: their lists take their cards and rows from the XamlBuildClosure builders.
+        NetworkList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildRoot);
+        BoxDeviceList.ItemTemplate = (IDataTemplate)XamlBuildClosure.BuildItemTemplate(_builderServices);
+        BoxDeviceList.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildFirstWrapPanel);
+        PortForwardList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildStatusGrid);
         // The media cards' placeholder icon (MainView.13) reads this key.
         Resources["IcoTv"] = BuildCardIconGeometry();
 
