@@ -15,11 +15,56 @@ public partial class DevicesViewModel : ObservableObject
     public ObservableCollection<DeviceTileVm> Tiles { get; } = new();
 
     [ObservableProperty] private DeviceTileVm? _selected;
-    [ObservableProperty] private Color _pickedColor;
+    private Color _pickedColor;
 
+    /// <summary>The colour picked on the wheel or with the eyedropper: it goes to the selected light and its favourites.</summary>
+    public Color PickedColor
+    {
+        get => _pickedColor;
+        set
+        {
+            SetProperty(ref _pickedColor, value);
+            if (Selected is not { } tile) return;
+            var hex = $"#{value.R:X2}{value.G:X2}{value.B:X2}";
+            if (!tile.CouleursPerso.Contains(hex)) tile.CouleursPerso.Add(hex);
+            tile.SendCommand.Execute(hex);
+        }
+    }
+
+    /// <summary>The WLED lights, then the Govee ones, each under the name the agent's prefs give it.</summary>
+    public async Task LoadAsync()
+    {
+        var prefs = await _client.GetPrefsAsync();
+        string? Name(string id) => prefs.TryGetValue(id, out var p) ? p.Name : null;
+        Selected = null;
+        Tiles.Clear();
+        foreach (var w in await _client.GetWledAsync()) Tiles.Add(new DeviceTileVm(_client, w, Name(w.Ip)));
+        foreach (var g in await _client.GetGoveeAsync()) Tiles.Add(new DeviceTileVm(_client, g, Name(g.Device)));
+        Renumber();
+    }
+
+    /// <summary>Moves a tile to another place of the order; every ToggleIndex follows.</summary>
+    public void Move(int from, int to)
+    {
+        Tiles.Move(from, to);
+        Renumber();
+    }
+
+    private void Renumber()
+    {
+        for (var i = 0; i < Tiles.Count; i++) Tiles[i].ToggleIndex = i + 1;
+    }
+
+    partial void OnSelectedChanged(DeviceTileVm? oldValue, DeviceTileVm? newValue)
+    {
+        if (oldValue is not null) oldValue.Selected = false;
+        if (newValue is not null) newValue.Selected = true;
+    }
+
+    /// <summary>The eyedropper's colour, applied as the wheel's is; the task ends when the light has it.</summary>
     public Task PickedFromScreenAsync(Color color)
     {
         PickedColor = color;
-        return Task.CompletedTask;
+        return Selected?.SendCommand.ExecutionTask ?? Task.CompletedTask;
     }
 }

@@ -29,6 +29,7 @@ public partial class MainViewModel : ViewModelBase
     public async Task LoadAsync()
     {
         await RefreshServicesAsync();
+        await LoadLightsAsync();
     }
 
     // ---------------- Lumières ----------------
@@ -43,6 +44,55 @@ public partial class MainViewModel : ViewModelBase
     [ObservableProperty] private string _drufoHostPcInput = "";
     [ObservableProperty] private bool _showCameraSources;
     [ObservableProperty] private bool _showMicroSources;
+    /// <summary>The mode chosen in the panel's header menu: Maître (true) or Esclave.</summary>
+    [ObservableProperty] private bool _modeMaitre = true;
+    private readonly Dictionary<string, SourceSlotVm> _slots = new();
+
+    /// <summary>The lights panel: whether the agent answers, its lights, and one source slot per tile.</summary>
+    public async Task LoadLightsAsync()
+    {
+        BelbeRoRunning = await Client.PingAsync();
+        await Devices.LoadAsync();
+        foreach (var t in Devices.Tiles) t.PropertyChanged += (_, _) => SyncSlots();
+        SyncSlots();
+    }
+
+    /// <summary>A source slot dropped onto another takes its place; the tiles follow the new order.</summary>
+    public void MoveSlot(SourceSlotVm from, SourceSlotVm to)
+    {
+        Devices.Move(SourceSlots.IndexOf(from), SourceSlots.IndexOf(to));
+        SyncSlots();
+    }
+
+    /// <summary>The tile whose slot this is.</summary>
+    public DeviceTileVm TileOf(SourceSlotVm slot) => Devices.Tiles[SourceSlots.IndexOf(slot)];
+
+    /// <summary>
+    /// The slots follow the tiles: one per tile in their order (kept by light, with its flags), the
+    /// camera and micro lists holding those whose tile has that switch on.
+    /// </summary>
+    private void SyncSlots()
+    {
+        SourceSlots.Clear();
+        CameraSourcesFromConnections.Clear();
+        MicroSourcesFromConnections.Clear();
+        foreach (var t in Devices.Tiles)
+        {
+            if (!_slots.TryGetValue(t.Id, out var s)) _slots[t.Id] = s = new SourceSlotVm();
+            s.Nom = t.Nom;
+            s.Index = s.ToggleIndex = t.ToggleIndex;
+            s.ShowCameraSources = t.CameraToggled;
+            s.ShowMicroSources = t.MicroToggled;
+            s.Couleur = Color.TryParse(t.Couleur, out var c) ? new SolidColorBrush(c) : null;
+            SourceSlots.Add(s);
+            if (t.CameraToggled) CameraSourcesFromConnections.Add(s);
+            if (t.MicroToggled) MicroSourcesFromConnections.Add(s);
+        }
+        ShowCameraSources = CameraSourcesFromConnections.Count > 0;
+        ShowMicroSources = MicroSourcesFromConnections.Count > 0;
+        BelbeRoSourceNom = CameraSourcesFromConnections.FirstOrDefault()?.Nom;
+        BelbeRoMicroSourceNom = MicroSourcesFromConnections.FirstOrDefault()?.Nom;
+    }
 
     // ---------------- Services ----------------
     public ObservableCollection<ServiceItem> Services { get; } = new();

@@ -15,4 +15,7 @@ public partial class SourceSlotVm : ObservableObject
     [ObservableProperty] private bool _showMicroSources;
     [ObservableProperty] private int _index;
     [ObservableProperty] private IBrush? _couleur;
+
+    /// <summary>The duplex flag ("Couper Micro lors du duplex") shows the slot's hijack level.</summary>
+    partial void OnIsEnvelopeChanged(bool value) => ShowInject = value;
 }
