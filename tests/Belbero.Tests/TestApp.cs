@@ -9,5 +9,5 @@ namespace Belbero.Tests;
 public static class TestApp
 {
     public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<Belbero.App.App>()
-        .UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        .UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
 }
