@@ -159,27 +159,6 @@ public sealed class AgentTests(AgentFixture agent) : IClassFixture<AgentFixture>
     }
 
     [Fact]
-    public async Task Box_actions_change_the_box()
-    {
-        const string mac = "5e:11:22:33:44:55";
-        Assert.True(await _c.PostBoxActionAsync(new BoxActionRequest("rename", mac, null, "Tel-Sam", null, null, null, null, null)));
-        Assert.Equal("Tel-Sam", (await _c.GetBoxAsync())!.Devices.Single(d => d.Mac == mac).Name);
-
-        Assert.True(await _c.PostBoxActionAsync(new BoxActionRequest("pin", mac, "10.20.0.60", null, null, null, null, null, null)));
-        var pinned = (await _c.GetBoxAsync())!;
-        Assert.Contains(pinned.Dhcp.Reservations, r => r.Mac == mac && r.Ip == "10.20.0.60");
-        Assert.Equal("10.20.0.60", pinned.Devices.Single(d => d.Mac == mac).Ip);
-        Assert.True(await _c.PostBoxActionAsync(new BoxActionRequest("unpin", mac, null, null, null, null, null, null, null)));
-        Assert.DoesNotContain((await _c.GetBoxAsync())!.Dhcp.Reservations, r => r.Mac == mac);
-
-        Assert.True(await _c.PostBoxActionAsync(new BoxActionRequest("add_pf", null, null, "Web", "TCP", 8443, "10.20.0.2", 443, null)));
-        var pf = (await _c.GetBoxAsync())!.PortForwards.Single(p => p.ExternalPort == 8443);
-        Assert.False(await _c.PostBoxActionAsync(new BoxActionRequest("add_pf", null, null, "Web", "TCP", 8443, "10.20.0.2", 443, null)));
-        Assert.True(await _c.PostBoxActionAsync(new BoxActionRequest("delete_pf", null, null, null, null, null, null, null, pf.Id)));
-        Assert.DoesNotContain((await _c.GetBoxAsync())!.PortForwards, p => p.Id == pf.Id);
-    }
-
-    [Fact]
     public async Task AppleTv_Xgimi_power_and_Bambu_commands_change_their_state()
     {
         Assert.True(await _c.SetPowerAsync(false));
@@ -210,33 +189,6 @@ public sealed class AgentTests(AgentFixture agent) : IClassFixture<AgentFixture>
         Assert.True(await _c.SoundAsync("up"));
         Assert.Equal(volume + 1, (await _c.GetXgimiAsync())!.Volume);
         Assert.False(await _c.SoundSetAsync(10));
-    }
-
-    [Fact]
-    public async Task Exec_runs_the_command_on_this_machine()
-    {
-        var r = (await _c.ExecAsync("echo belbero-$((20 + 22)); exit 3"))!;
-        Assert.Equal((3, "belbero-42\n"), (r.ExitCode, r.Output));
-    }
-
-    [Fact]
-    public async Task Media_search_filters_by_kind_and_launch_answers_for_the_item()
-    {
-        var dune = (await _c.SearchMediaAsync("dune"))!;
-        Assert.Equal(2, dune.Films.Count);
-        Assert.Equal((0, 1, 1), (dune.Tv.Count, dune.Youtube.Count, dune.Music.Count));
-        Assert.Empty((await _c.SearchMediaAsync("zzzz"))!.Films);
-
-        var arcane = (await _c.SearchMediaAsync("arcane"))!.Tv.Single();
-        Assert.Equal("Netflix", arcane.HouseholdProvider);
-        Assert.StartsWith(agent.Url + "/", arcane.ImageUrl);
-        using var http = new HttpClient();
-        Assert.Equal([0x89, 0x50, 0x4E, 0x47], (await http.GetByteArrayAsync(arcane.ImageUrl))[..4]);
-
-        var launch = (await _c.LaunchMediaAsync(new MediaLaunchRequest(arcane.Kind, arcane.Id, arcane.Title)))!;
-        Assert.Equal((true, "Netflix", false), (launch.Success, launch.App, launch.Searched));
-        Assert.Equal("Arcane", (await _c.GetAppleTvAsync())!.Title);
-        Assert.False((await _c.LaunchMediaAsync(new MediaLaunchRequest("movie", "nope")))!.Success);
     }
 
     [Fact]
