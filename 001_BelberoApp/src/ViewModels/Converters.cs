@@ -7,44 +7,39 @@ using Avalonia.Platform;
 
 namespace Belbero.App.ViewModels;
 
+/// <summary>A bool → one of two values: the one for true, or the one for anything else.</summary>
+public abstract class BoolConverter(object whenTrue, object whenFalse) : IValueConverter
+{
+    public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture) => value is true ? whenTrue : whenFalse;
+    public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => throw new NotSupportedException();
+}
+
 /// <summary>true → Accent, false → the muted Neutral colour (borders, fills and texts).</summary>
-public sealed class BoolToAccentBrush : IValueConverter
+public sealed class BoolToAccentBrush() : BoolConverter(new SolidColorBrush(Color.Parse("#FF7A2E")), new SolidColorBrush(Color.Parse("#6A6480")))
 {
     public static readonly BoolToAccentBrush Instance = new();
-    private static readonly IBrush On = new SolidColorBrush(Color.Parse("#FF7A2E"));
-    private static readonly IBrush Off = new SolidColorBrush(Color.Parse("#6A6480"));
-    public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture) => value is true ? On : Off;
-    public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => throw new NotSupportedException();
 }
 
 /// <summary>true → fully opaque, false → dimmed.</summary>
-public sealed class BoolToDimOpacity : IValueConverter
+public sealed class BoolToDimOpacity() : BoolConverter(1.0, 0.45)
 {
     public static readonly BoolToDimOpacity Instance = new();
-    public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture) => value is true ? 1.0 : 0.45;
-    public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => throw new NotSupportedException();
 }
 
-public sealed class BoolToOnOff : IValueConverter
+public sealed class BoolToOnOff() : BoolConverter("Allumé", "Éteint")
 {
     public static readonly BoolToOnOff Instance = new();
-    public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture) => value is true ? "Allumé" : "Éteint";
-    public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => throw new NotSupportedException();
 }
 
 /// <summary>Colour of the online dot: Good when online, Critical otherwise.</summary>
-public sealed class BoolToStateColor : IValueConverter
+public sealed class BoolToStateColor() : BoolConverter(Color.Parse("#0ca30c"), Color.Parse("#d03b3b"))
 {
     public static readonly BoolToStateColor Instance = new();
-    public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture) => Color.Parse(value is true ? "#0ca30c" : "#d03b3b");
-    public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => throw new NotSupportedException();
 }
 
-public sealed class BoolToOnlineLabel : IValueConverter
+public sealed class BoolToOnlineLabel() : BoolConverter("En ligne", "Hors ligne")
 {
     public static readonly BoolToOnlineLabel Instance = new();
-    public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture) => value is true ? "En ligne" : "Hors ligne";
-    public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => throw new NotSupportedException();
 }
 
 /// <summary>A number greater than zero → true (a list with items).</summary>
@@ -52,12 +47,6 @@ public sealed class PositiveToBool : IValueConverter
 {
     public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
         value is IConvertible c && c.ToDouble(culture) > 0;
-    public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => throw new NotSupportedException();
-}
-
-public sealed class NotNullToBool : IValueConverter
-{
-    public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture) => value is not null;
     public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => throw new NotSupportedException();
 }
 
