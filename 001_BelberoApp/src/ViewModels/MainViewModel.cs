@@ -22,6 +22,9 @@ public partial class MainViewModel : ViewModelBase
         Client = new BelberoClient();
         Devices = new DevicesViewModel(Client);
         Media = new MediaViewModel(Client);
+        HouseholdStreaming = new((a, s) => Client.SetHouseholdStreamingAsync(a, s), RefreshStreamingAsync);
+        MineStreaming = new((a, s) => Client.SetMineStreamingAsync(a, s), RefreshStreamingAsync);
+        Box = new BoxViewModel(Client);
     }
 
     public BelberoClient Client { get; }
@@ -151,6 +154,7 @@ public partial class MainViewModel : ViewModelBase
 
     // ---------------- Médias ----------------
     public MediaViewModel Media { get; }
+
     // ---------------- Terminal ----------------
     [ObservableProperty] private string _terminalCommand = "";
     [ObservableProperty] private string _terminalOutput = "";
@@ -204,9 +208,8 @@ public partial class MainViewModel : ViewModelBase
         foreach (var a in all) Accounts.Add(new AccountCardVm(Client, a, HouseholdStreaming.Services, RefreshAccountsAsync));
     }
 
-    public StreamingListVm HouseholdStreaming => _householdStreaming ??= new((a, s) => Client.SetHouseholdStreamingAsync(a, s), RefreshStreamingAsync);
-    public StreamingListVm MineStreaming => _mineStreaming ??= new((a, s) => Client.SetMineStreamingAsync(a, s), RefreshStreamingAsync);
-    private StreamingListVm? _householdStreaming, _mineStreaming;
+    public StreamingListVm HouseholdStreaming { get; }
+    public StreamingListVm MineStreaming { get; }
 
     /// <summary>Reloads both streaming lists, then the accounts, whose guest access lists the household's services.</summary>
     private async Task RefreshStreamingAsync()
@@ -240,6 +243,5 @@ public partial class MainViewModel : ViewModelBase
     }
 
     // ---------------- Box ----------------
-    private BoxViewModel? _box;
-    public BoxViewModel Box => _box ??= new BoxViewModel(Client);
+    public BoxViewModel Box { get; }
 }
