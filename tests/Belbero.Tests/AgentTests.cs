@@ -7,6 +7,10 @@ using System.Net.Sockets;
 using Belbero.Agent;
 using Belbero.App.Services;
 using Belbero.Contracts;
+using Avalonia.Controls;
+using Avalonia.Threading;
+using Belbero.App.ViewModels;
+using Belbero.App.Views;
 using Microsoft.AspNetCore.Builder;
 
 namespace Belbero.Tests;
@@ -24,6 +28,23 @@ public sealed class AgentFixture : IAsyncLifetime
         var c = new BelberoClient();
         c.Configure(Url, key);
         return c;
+    }
+
+    /// <summary>
+    /// The app as a user starts it against this stand-in: MainView in a shown window, loaded, on the
+    /// section of the chip.
+    /// </summary>
+    public async Task<(MainViewModel Vm, MainView View, Window Window)> OpenAppAsync(string? chip, double width, double height)
+    {
+        var vm = new MainViewModel();
+        vm.Client.Configure(Url, "");
+        var view = new MainView { DataContext = vm };
+        var window = new Window { Width = width, Height = height, Content = view };
+        window.Show();
+        await vm.LoadAsync();
+        if (chip is not null) view.FindControl<RadioButton>(chip)!.IsChecked = true;
+        Dispatcher.UIThread.RunJobs();
+        return (vm, view, window);
     }
 }
 

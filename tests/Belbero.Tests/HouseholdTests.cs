@@ -18,19 +18,6 @@ namespace Belbero.Tests;
 
 public sealed class HouseholdTests(AgentFixture agent) : IClassFixture<AgentFixture>
 {
-    /// <summary>The app's view, loaded from the stand-in, showing the section of the given chip.</summary>
-    async Task<(MainView View, MainViewModel Vm)> Open(string chip)
-    {
-        var vm = new MainViewModel();
-        vm.Client.Configure(agent.Url, "");
-        await vm.LoadAsync();
-        var view = new MainView { DataContext = vm };
-        new Window { Width = 1000, Height = 900, Content = view }.Show();
-        view.FindControl<RadioButton>(chip)!.IsChecked = true;
-        Dispatcher.UIThread.RunJobs();
-        return (view, vm);
-    }
-
     static IEnumerable<T> All<T>(Visual scope) => scope.GetVisualDescendants().OfType<T>();
 
     /// <summary>The card (or chip) of the list whose item matches.</summary>
@@ -56,7 +43,7 @@ public sealed class HouseholdTests(AgentFixture agent) : IClassFixture<AgentFixt
     [AvaloniaFact]
     public async Task Licence_cards_expand_revoke_and_the_licRow_creates_one()
     {
-        var (view, _) = await Open("ChipLicences");
+        var (_, view, _) = await agent.OpenAppAsync("ChipLicences", 1000, 900);
         var tablet = Card<LicenseCardVm>(view, "LicenseList", l => l.Name == "Tablette salon");
         Assert.False(Shows(tablet, "iPad salon"));
         await Click(Header(tablet));
@@ -79,7 +66,7 @@ public sealed class HouseholdTests(AgentFixture agent) : IClassFixture<AgentFixt
     [AvaloniaFact]
     public async Task Account_cards_change_role_switch_guest_access_and_delete()
     {
-        var (view, vm) = await Open("ChipAccounts");
+        var (vm, view, _) = await agent.OpenAppAsync("ChipAccounts", 1000, 900);
         var nina = Card<AccountCardVm>(view, "AccountList", a => a.Username == "nina");
         await Click(Header(nina));
         All<ComboBox>(nina).Single().SelectedItem = "admin";
@@ -107,7 +94,7 @@ public sealed class HouseholdTests(AgentFixture agent) : IClassFixture<AgentFixt
     [AvaloniaFact]
     public async Task Streaming_lists_add_and_remove_household_and_personal_services()
     {
-        var (view, vm) = await Open("ChipStreaming");
+        var (vm, view, _) = await agent.OpenAppAsync("ChipStreaming", 1000, 900);
         await Click(All<Button>(Card<Belbero.Contracts.StreamingService>(view, "HouseholdAddable", s => s.Id == "disneyplus")).Single());
         Assert.Contains((await agent.Client().GetStreamingAsync())!.Household, s => s.Id == "disneyplus");
         Assert.True(Shows(Card<Belbero.Contracts.StreamingService>(view, "HouseholdServices", s => s.Id == "disneyplus"), "Disney+"));
@@ -125,7 +112,7 @@ public sealed class HouseholdTests(AgentFixture agent) : IClassFixture<AgentFixt
     [AvaloniaFact]
     public async Task Empty_licence_name_sends_nothing()
     {
-        var (view, vm) = await Open("ChipLicences");
+        var (vm, view, _) = await agent.OpenAppAsync("ChipLicences", 1000, 900);
         var before = (await agent.Client().GetLicensesAsync()).Count;
         view.FindControl<TextBox>("LicName")!.Text = "   ";
         var create = view.FindControl<Button>("LicBtn")!;
@@ -139,7 +126,7 @@ public sealed class HouseholdTests(AgentFixture agent) : IClassFixture<AgentFixt
     [AvaloniaFact]
     public async Task Guest_sees_the_access_block_an_admin_does_not_and_refused_calls_leave_the_list()
     {
-        var (view, vm) = await Open("ChipAccounts");
+        var (vm, view, _) = await agent.OpenAppAsync("ChipAccounts", 1000, 900);
         static bool ShowsAccess(Visual card) => Shows(card, "Accès aux services du foyer (ce que cet invité peut lancer)");
         var guest = Card<AccountCardVm>(view, "AccountList", a => a.Username == "sam");
         var admin = Card<AccountCardVm>(view, "AccountList", a => a.Username == "lea");

@@ -23,17 +23,6 @@ namespace Belbero.Tests;
 
 public sealed class LightsTests(AgentFixture agent) : IClassFixture<AgentFixture>
 {
-    async Task<(MainViewModel Vm, Window Window)> OpenAsync()
-    {
-        var vm = new MainViewModel();
-        vm.Client.Configure(agent.Url, "");
-        var window = new Window { Width = 1400, Height = 1100, Content = new MainView { DataContext = vm } };
-        window.Show();
-        await vm.LoadAsync();
-        Dispatcher.UIThread.RunJobs();
-        return (vm, window);
-    }
-
     static T Find<T>(Visual root, Func<T, bool> match) where T : Visual =>
         root.GetVisualDescendants().OfType<T>().First(match);
 
@@ -54,7 +43,7 @@ public sealed class LightsTests(AgentFixture agent) : IClassFixture<AgentFixture
     [AvaloniaFact]
     public async Task Tiles_show_the_lights_and_their_switch_and_brightness_reach_the_agent()
     {
-        var (vm, window) = await OpenAsync();
+        var (vm, _, window) = await agent.OpenAppAsync(null, 1400, 1100);
         Assert.True(vm.BelbeRoRunning);
         Assert.Equal(["Bande TV", "WLED Cuisine", "Ampoule chambre"], vm.Devices.Tiles.Take(3).Select(t => t.Nom)); // the fourth is renamed by another test
         Assert.Equal([1, 2, 3, 4], vm.Devices.Tiles.Select(t => t.ToggleIndex));
@@ -77,7 +66,7 @@ public sealed class LightsTests(AgentFixture agent) : IClassFixture<AgentFixture
     [AvaloniaFact]
     public async Task A_swatch_sends_its_colour_to_its_tile_light()
     {
-        var (vm, window) = await OpenAsync();
+        var (vm, _, window) = await agent.OpenAppAsync(null, 1400, 1100);
         var tv = Tile(vm, "Bande TV");
         Click(window, Find<Button>(Card(window, tv), b => b.DataContext is "#2EC4B6"));
         await tv.SendCommand.ExecutionTask!;
@@ -88,7 +77,7 @@ public sealed class LightsTests(AgentFixture agent) : IClassFixture<AgentFixture
     [AvaloniaFact]
     public async Task Wheel_pick_goes_to_the_tapped_light_and_its_favourites_and_nowhere_without_one()
     {
-        var (vm, window) = await OpenAsync();
+        var (vm, _, window) = await agent.OpenAppAsync(null, 1400, 1100);
         var wheel = Find<Canvas>(window, c => c.DataContext == vm.Devices);
         var cuisine = Tile(vm, "WLED Cuisine");
         var before = await WledColor("10.20.0.42");
@@ -115,7 +104,7 @@ public sealed class LightsTests(AgentFixture agent) : IClassFixture<AgentFixture
     {
         Assert.SkipWhen(Environment.GetEnvironmentVariable("DISPLAY") is null, "needs an X display: run under xvfb-run");
         var screen = PaintScreen(0x336699);
-        var (vm, window) = await OpenAsync();
+        var (vm, _, window) = await agent.OpenAppAsync(null, 1400, 1100);
         var tv = Tile(vm, "Bande TV");
         vm.Devices.Selected = tv;
         var opened = new TaskCompletionSource<Window>();
@@ -137,7 +126,7 @@ public sealed class LightsTests(AgentFixture agent) : IClassFixture<AgentFixture
     [AvaloniaFact]
     public async Task No_display_gives_no_capture_and_no_eyedropper_window()
     {
-        var (_, window) = await OpenAsync();
+        var (_, _, window) = await agent.OpenAppAsync(null, 1400, 1100);
         var display = Environment.GetEnvironmentVariable("DISPLAY");
         unsetenv("DISPLAY");
         try { Assert.Null(await EyedropperWindow.PickAsync(window)); }
@@ -163,7 +152,7 @@ public sealed class LightsTests(AgentFixture agent) : IClassFixture<AgentFixture
     [AvaloniaFact]
     public async Task Renaming_a_tile_keeps_its_name_in_the_agent_prefs()
     {
-        var (vm, window) = await OpenAsync();
+        var (vm, _, window) = await agent.OpenAppAsync(null, 1400, 1100);
         var strip = Tile(vm, "Ruban bureau");
         var card = Card(window, strip);
         Click(window, Find<Button>(card, b => b.Command == strip.TileRenameCommand));
@@ -180,7 +169,7 @@ public sealed class LightsTests(AgentFixture agent) : IClassFixture<AgentFixture
     [AvaloniaFact]
     public async Task A_slot_dropped_on_another_takes_its_place_and_its_menu_renames_and_sets_duplex()
     {
-        var (vm, window) = await OpenAsync();
+        var (vm, _, window) = await agent.OpenAppAsync(null, 1400, 1100);
         var labels = Find<ItemsControl>(window, i => i.ItemsSource == vm.SourceSlots);
         Border Slot(int i) => Find<Border>(labels, b => b.DataContext == vm.SourceSlots[i]);
         var moved = vm.SourceSlots[3];
@@ -210,7 +199,7 @@ public sealed class LightsTests(AgentFixture agent) : IClassFixture<AgentFixture
     [AvaloniaFact]
     public async Task The_mode_button_offers_Maitre_and_Esclave()
     {
-        var (vm, window) = await OpenAsync();
+        var (vm, _, window) = await agent.OpenAppAsync(null, 1400, 1100);
         Click(window, Find<Button>(window, b => ToolTip.GetTip(b) is "Choix du mode (Maître / Esclave)"));
         Find<MenuItem>(window, m => m.Header is "Esclave").RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
         Assert.False(vm.ModeMaitre);

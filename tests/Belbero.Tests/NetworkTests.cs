@@ -21,19 +21,6 @@ public sealed class NetworkTests(AgentFixture agent) : IClassFixture<AgentFixtur
 {
     readonly BelberoClient _agent = agent.Client();
 
-    /// <summary>The app loaded from the stand-in, in a window tall enough to show the whole section.</summary>
-    async Task<(MainViewModel, MainView)> OpenAsync(string chip)
-    {
-        var vm = new MainViewModel();
-        vm.Client.Configure(agent.Url, "");
-        await vm.LoadAsync();
-        var view = new MainView { DataContext = vm };
-        new Window { Width = 1300, Height = 1400, Content = view }.Show();
-        view.FindControl<RadioButton>(chip)!.IsChecked = true;
-        Dispatcher.UIThread.RunJobs();
-        return (vm, view);
-    }
-
     /// <summary>A mouse click at the button's centre, then its command's run awaited.</summary>
     static async Task Click(Button b)
     {
@@ -66,7 +53,7 @@ public sealed class NetworkTests(AgentFixture agent) : IClassFixture<AgentFixtur
     [AvaloniaFact]
     public async Task Network_card_renames_switches_adblock_and_shows_the_bars()
     {
-        var (vm, view) = await OpenAsync("ChipNetwork");
+        var (vm, view, _) = await agent.OpenAppAsync("ChipNetwork", 1300, 1400);
         var tv = Card(view, d => d is NetDeviceVm { Ip: "10.20.0.30" });
 
         await Rename(tv, "Apple TV salon");
@@ -86,7 +73,7 @@ public sealed class NetworkTests(AgentFixture agent) : IClassFixture<AgentFixtur
     [AvaloniaFact]
     public async Task Network_cancel_keeps_the_name_and_the_switches_wait_while_busy()
     {
-        var (_, view) = await OpenAsync("ChipNetwork");
+        var (_, view, _) = await agent.OpenAppAsync("ChipNetwork", 1300, 1400);
         var phone = Card(view, d => d is NetDeviceVm { Ip: "10.20.0.21" });
 
         // Its name is the one from the prefs; a cancelled rename sends nothing and keeps it.
@@ -110,7 +97,7 @@ public sealed class NetworkTests(AgentFixture agent) : IClassFixture<AgentFixtur
     public async Task Box_card_renames_pins_and_unpins_its_device()
     {
         const string mac = "a4:83:e7:00:00:22";
-        var (_, view) = await OpenAsync("ChipBox");
+        var (_, view, _) = await agent.OpenAppAsync("ChipBox", 1300, 1400);
         var card = Card(view, d => d is BoxDeviceVm { MacAddress: mac });
 
         await Rename(card, "Mac d'Alex");
@@ -138,7 +125,7 @@ public sealed class NetworkTests(AgentFixture agent) : IClassFixture<AgentFixtur
     [AvaloniaFact]
     public async Task Box_port_forward_row_adds_a_rule_and_its_cross_deletes_one()
     {
-        var (_, view) = await OpenAsync("ChipBox");
+        var (_, view, _) = await agent.OpenAppAsync("ChipBox", 1300, 1400);
         var row = FillAddRow(view, "Web", "8443", "10.20.0.2", "443");
         row.Children.OfType<ComboBox>().Single().SelectedItem = "UDP";
         await Click(Cls(row, "pf5"));
@@ -154,7 +141,7 @@ public sealed class NetworkTests(AgentFixture agent) : IClassFixture<AgentFixtur
     [AvaloniaFact]
     public async Task Box_bad_port_sends_nothing_and_an_offline_device_shows_its_state()
     {
-        var (_, view) = await OpenAsync("ChipBox");
+        var (_, view, _) = await agent.OpenAppAsync("ChipBox", 1300, 1400);
         var row = FillAddRow(view, "Jeu", "27015", "10.20.0.22", "27o15");
         await Click(Cls(row, "pf5"));
         Assert.DoesNotContain((await _agent.GetBoxAsync())!.PortForwards, p => p.ExternalPort == 27015);

@@ -25,19 +25,6 @@ public sealed class ServicesTests(AgentFixture agent) : IClassFixture<AgentFixtu
 {
     readonly BelberoClient _agent = agent.Client();
 
-    /// <summary>The view shown in a window, loaded from the stand-in, on the section of the chip.</summary>
-    async Task<(MainView View, MainViewModel Vm)> Open(string chip, double width = 1200, double height = 800)
-    {
-        var vm = new MainViewModel();
-        vm.Client.Configure(agent.Url, "");
-        var view = new MainView { DataContext = vm };
-        new Window { Width = width, Height = height, Content = view }.Show();
-        await vm.LoadAsync();
-        view.FindControl<RadioButton>(chip)!.IsChecked = true;
-        Dispatcher.UIThread.RunJobs();
-        return (view, vm);
-    }
-
     /// <summary>The control a list built for the item that matches.</summary>
     static Control Row(MainView view, string list, Func<object?, bool> item) =>
         view.FindControl<ItemsControl>(list)!.GetVisualDescendants().OfType<Control>().First(c => c.GetVisualParent() is ContentPresenter && item(c.DataContext));
@@ -60,7 +47,7 @@ public sealed class ServicesTests(AgentFixture agent) : IClassFixture<AgentFixtu
     [AvaloniaFact]
     public async Task Row_buttons_stop_start_and_restart_and_the_row_shows_the_new_state()
     {
-        var (view, _) = await Open("ChipServices");
+        var (_, view, _) = await agent.OpenAppAsync("ChipServices", 1200, 800);
         Control Samba() => Row(view, "ServicesList", x => x is ServiceItem { Name: "smbd.service" });
         Assert.Equal(["Partage de fichiers (Samba)", "smbd.service", "running"], Texts(Samba()).Take(3));
         Assert.Equal(Color.Parse("#0ca30c"), Dot(Samba()));
@@ -84,7 +71,7 @@ public sealed class ServicesTests(AgentFixture agent) : IClassFixture<AgentFixtu
     [AvaloniaFact]
     public async Task A_row_with_no_web_UI_hides_the_globe_and_an_unknown_state_gets_the_muted_dot()
     {
-        var (view, vm) = await Open("ChipServices");
+        var (vm, view, _) = await agent.OpenAppAsync("ChipServices", 1200, 800);
         Assert.Single(Row(view, "ServicesList", x => x is ServiceItem { Name: "hyperion@kiosk.service" })
             .GetVisualDescendants().OfType<Button>(), b => b.Content as string == "🌐" && b.IsEffectivelyVisible);
         var dns = Row(view, "ServicesList", x => x is ServiceItem { Name: "dnsmasq.service" });
@@ -100,7 +87,7 @@ public sealed class ServicesTests(AgentFixture agent) : IClassFixture<AgentFixtu
     [AvaloniaFact]
     public async Task Detail_shows_logs_at_their_end_and_runs_Hyperion_and_Homebridge_controls_through_its_rows()
     {
-        var (view, vm) = await Open("ChipServices", 700, 200);
+        var (vm, view, _) = await agent.OpenAppAsync("ChipServices", 700, 200);
         await Click(Button(Row(view, "ServicesList", x => x is ServiceItem { Name: "hyperion@kiosk.service" }), "Détails"));
         Assert.False(view.FindControl<ItemsControl>("ServicesList")!.IsEffectivelyVisible);
         var logs = view.FindControl<SelectableTextBlock>("LogsOutput")!;
@@ -137,7 +124,7 @@ public sealed class ServicesTests(AgentFixture agent) : IClassFixture<AgentFixtu
     [AvaloniaFact]
     public async Task Terminal_runs_the_typed_command_on_Enter_and_shows_output_exit_code_and_its_end()
     {
-        var (view, vm) = await Open("ChipTerminal", 1000, 300);
+        var (vm, view, _) = await agent.OpenAppAsync("ChipTerminal", 1000, 300);
         var box = view.FindControl<TextBox>("TerminalCommand")!;
         var output = view.FindControl<SelectableTextBlock>("TerminalOutput")!;
         async Task Type(string command)
