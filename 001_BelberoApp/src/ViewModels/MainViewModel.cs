@@ -59,7 +59,14 @@ public partial class MainViewModel : ViewModelBase
     {
         BelbeRoRunning = await Client.PingAsync();
         await Devices.LoadAsync();
-        foreach (var t in Devices.Tiles) t.PropertyChanged += (_, _) => SyncSlots();
+        // Only what a slot shows rebuilds them, not a brightness drag or a name being typed.
+        foreach (var t in Devices.Tiles)
+            t.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName is nameof(DeviceTileVm.Nom) or nameof(DeviceTileVm.ToggleIndex) or nameof(DeviceTileVm.CameraToggled)
+                    or nameof(DeviceTileVm.MicroToggled) or nameof(DeviceTileVm.Couleur))
+                    SyncSlots();
+            };
         SyncSlots();
     }
 
