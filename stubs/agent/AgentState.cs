@@ -24,6 +24,9 @@ public sealed class Account
 
 public sealed record ProjectSeed(string Id, string Nom, List<string> Services, List<string> Actions);
 
+/// <summary>The body of POST /api/sound/set.</summary>
+public sealed record SoundLevel(int Level);
+
 /// <summary>Who sent a request: an account (no key = the local owner, or a login token) or a licence key.</summary>
 public sealed record Who(string Name, string Role, Account? Account, LicenseInfo? License);
 
@@ -62,6 +65,7 @@ public sealed class AgentState
     public readonly Dictionary<string, string> Tokens = new(); // login token -> username
     public readonly DateTime Started = DateTime.UtcNow;
     public int? MutedVolume;
+    public bool SoundConfigured = true;
     public int AdblockRefreshes;
 
     public double Uptime => (DateTime.UtcNow - Started).TotalSeconds;

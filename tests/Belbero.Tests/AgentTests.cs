@@ -203,13 +203,19 @@ public sealed class AgentTests(AgentFixture agent) : IClassFixture<AgentFixture>
     }
 
     [Fact]
-    public async Task Sound_answers_404_so_the_client_falls_back_to_the_Xgimi_key()
+    public async Task Sound_sets_the_Xgimi_volume_refuses_a_level_past_100_and_falls_back_when_unconfigured()
     {
         await _c.SetPowerAsync(true);
-        var volume = (await _c.GetXgimiAsync())!.Volume;
-        Assert.True(await _c.SoundAsync("up"));
-        Assert.Equal(volume + 1, (await _c.GetXgimiAsync())!.Volume);
-        Assert.False(await _c.SoundSetAsync(10));
+        Assert.True(await _c.SoundSetAsync(40));
+        Assert.Equal(40, (await _c.GetXgimiAsync())!.Volume);
+        Assert.False(await _c.SoundSetAsync(150));
+
+        await using var app = await AgentHost.StartAsync("--port", "0", "--unconfigured", "sound");
+        var c = new BelberoClient();
+        c.Configure(app.Urls.First(), "");
+        var volume = (await c.GetXgimiAsync())!.Volume;
+        Assert.True(await c.SoundAsync("up"));
+        Assert.Equal(volume + 1, (await c.GetXgimiAsync())!.Volume);
     }
 
     [Fact]
