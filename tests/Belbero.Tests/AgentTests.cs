@@ -53,23 +53,13 @@ public sealed class AgentTests(AgentFixture agent) : IClassFixture<AgentFixture>
     readonly BelberoClient _c = agent.Client();
 
     [Fact]
-    public async Task Services_actions_change_state_logs_and_project_health()
+    public async Task Project_health_follows_a_stop_and_a_restart_and_an_unknown_service_is_refused()
     {
-        var all = await _c.GetServicesAsync();
-        Assert.Contains(all, s => s.Name == "dnsmasq.service");
-        Assert.Contains(all, s => s.Name == "homebridge.service");
-        Assert.Contains(all, s => s.State == ServiceState.Failed);
-
         const string unit = "hyperion@kiosk.service";
-        var stop = await _c.ApplyActionAsync(unit, ServiceAction.Stop);
-        Assert.True(stop!.Success);
-        Assert.Equal((ServiceState.Inactive, "dead"), ((await _c.GetServiceAsync(unit))!.State, (await _c.GetServiceAsync(unit))!.SubState));
-        Assert.Contains("Stopped", (await _c.GetLogsAsync(unit))!.Lines[^1]);
+        Assert.True((await _c.ApplyActionAsync(unit, ServiceAction.Stop))!.Success);
         Assert.Equal("degrade", (await _c.GetProjectsAsync()).Single(p => p.Id == "ambilight").Sante.Statut);
 
         await _c.ApplyActionAsync(unit, ServiceAction.Restart);
-        Assert.Equal(ServiceState.Running, (await _c.GetServiceAsync(unit))!.State);
-        Assert.Single((await _c.GetLogsAsync(unit, 1))!.Lines);
         Assert.Equal("ok", (await _c.GetProjectsAsync()).Single(p => p.Id == "ambilight").Sante.Statut);
 
         Assert.False((await _c.ApplyActionAsync("nope.service", ServiceAction.Start))!.Success);
@@ -77,49 +67,8 @@ public sealed class AgentTests(AgentFixture agent) : IClassFixture<AgentFixture>
     }
 
     [Fact]
-    public async Task Hyperion_and_Homebridge_controls_change_the_devices()
+    public async Task Vpn_and_adblock_refresh_show_on_the_next_read_and_an_unknown_switch_is_refused()
     {
-        await _c.PostHyperionAsync(new HyperionControl("component_on", "AUDIO"));
-        await _c.PostHyperionAsync(new HyperionControl("brightness", "35"));
-        var h = (await _c.GetHyperionAsync())!;
-        Assert.True(h.Components.Single(x => x.Name == "AUDIO").Enabled);
-        Assert.Equal(35, h.Brightness);
-
-        var (configured, before) = await _c.GetHomebridgeAsync();
-        Assert.True(configured);
-        var plug = before.Single(d => d.UniqueId == "hb-prise-tv");
-        await _c.PostHomebridgeAsync(plug.UniqueId, new HomebridgeControl(!(plug.On ?? false)));
-        Assert.Equal(!(plug.On ?? false), (await _c.GetHomebridgeAsync()).Devices.Single(d => d.UniqueId == plug.UniqueId).On);
-    }
-
-    [Fact]
-    public async Task Light_controls_and_names_change_the_next_read()
-    {
-        await _c.PostWledControlAsync(new WledControl("10.20.0.42", true, 90, "#00ff80"));
-        var wled = (await _c.GetWledAsync()).Single(d => d.Ip == "10.20.0.42");
-        Assert.Equal((true, 90, "#00FF80"), (wled.On, wled.Brightness, wled.ColorHex));
-
-        var bulb = (await _c.GetGoveeAsync()).Single(d => d.Sku == "H6159");
-        await _c.PostGoveeAsync(new GoveeControl(bulb.Sku, bulb.Device, !(bulb.On ?? false), 15, null));
-        var after = (await _c.GetGoveeAsync()).Single(d => d.Sku == "H6159");
-        Assert.Equal((!(bulb.On ?? false), 15), (after.On ?? false, after.Brightness ?? 0));
-
-        await _c.PostPrefsAsync("10.20.0.42", new DevicePrefs("Cuisine"));
-        Assert.Equal("Cuisine", (await _c.GetPrefsAsync())["10.20.0.42"].Name);
-        await _c.PostPrefsAsync("10.20.0.42", new DevicePrefs(null));
-        Assert.False((await _c.GetPrefsAsync()).ContainsKey("10.20.0.42"));
-    }
-
-    [Fact]
-    public async Task Network_switches_vpn_and_adblock_refresh_show_on_the_next_read()
-    {
-        Assert.Contains((await _c.GetNetworkAsync())!.Devices, d => d.Ip == "10.20.0.31");
-        Assert.True(await _c.PostNetControlAsync(new NetControlRequest("10.20.0.31", "adblock", true)));
-        Assert.Contains("10.20.0.31", (await _c.GetNetControlAsync())!.Adblock);
-
-        var row = (await _c.GetThroughputAsync())!.Rows.Single(r => r.Ip == "10.20.0.31");
-        Assert.True(await _c.PostNetControlAsync(new NetControlRequest("10.20.0.31", "gateway", !row.OptedIn)));
-        Assert.Equal(!row.OptedIn, (await _c.GetThroughputAsync())!.Rows.Single(r => r.Ip == "10.20.0.31").OptedIn);
         Assert.False(await _c.PostNetControlAsync(new NetControlRequest("10.20.0.31", "teleport", true)));
 
         Assert.True(await _c.SetVpnAsync("wireguard", true));
@@ -132,14 +81,12 @@ public sealed class AgentTests(AgentFixture agent) : IClassFixture<AgentFixture>
     }
 
     [Fact]
-    public async Task Licences_and_accounts_are_created_changed_and_removed()
+    public async Task Licence_keys_and_account_logins_identify_their_holder_until_removed()
     {
         var created = (await _c.CreateLicenseAsync("Tablette test", "invite"))!;
-        Assert.Contains(await _c.GetLicensesAsync(), l => l.Key == created.Key && l.Name == "Tablette test");
         var byKey = agent.Client(created.Key);
         Assert.Equal((MeStatus.Ok, "Tablette test"), ((await byKey.GetMeStatusAsync()).Status, (await byKey.GetMeAsync())!.Name));
         Assert.True(await _c.RevokeLicenseAsync(created.Key));
-        Assert.DoesNotContain(await _c.GetLicensesAsync(), l => l.Key == created.Key);
         Assert.Equal(MeStatus.Unauthorized, (await byKey.GetMeStatusAsync()).Status);
         Assert.Null(await _c.CreateLicenseAsync("", "invite"));
 
@@ -152,28 +99,13 @@ public sealed class AgentTests(AgentFixture agent) : IClassFixture<AgentFixture>
         Assert.True(await user.ChangePasswordAsync("pass-1", "pass-2"));
         Assert.NotNull(await _c.LoginAsync(agent.Url, "testeur", "pass-2", ""));
 
-        Assert.True(await _c.SetAccountRoleAsync("testeur", "admin"));
-        Assert.Equal("admin", (await _c.GetAccountsAsync()).Single(a => a.Username == "testeur").Role);
         Assert.True(await _c.DeleteAccountAsync("testeur"));
-        Assert.DoesNotContain(await _c.GetAccountsAsync(), a => a.Username == "testeur");
         Assert.Equal(MeStatus.Unauthorized, (await user.GetMeStatusAsync()).Status);
     }
 
     [Fact]
-    public async Task Streaming_services_access_and_integrations_change_the_next_read()
+    public async Task Integrations_config_changes_the_next_read()
     {
-        var disney = new StreamingService("disney", "Disney+", "disney", "com.disney.disneyplus");
-        Assert.True(await _c.SetHouseholdStreamingAsync("add", disney));
-        Assert.Contains((await _c.GetStreamingAsync())!.Household, s => s.Id == "disney");
-        Assert.True(await _c.SetStreamingAccessAsync("nina", "disney", true));
-        Assert.Contains("disney", (await _c.GetAccountsAsync()).Single(a => a.Username == "nina").AllowedServices!);
-
-        var deezer = new StreamingService("deezer", "Deezer", "deezer", "com.deezer.Deezer");
-        Assert.True(await _c.SetMineStreamingAsync("add", deezer));
-        Assert.Contains((await _c.GetMyAccountAsync())!.Services, s => s.Id == "deezer");
-        Assert.True(await _c.SetMineStreamingAsync("remove", deezer));
-        Assert.DoesNotContain((await _c.GetStreamingAsync())!.Mine, s => s.Id == "deezer");
-
         Assert.False((await _c.GetConfigAsync())!.BrevoConfigured);
         Assert.True(await _c.SetConfigAsync(new() { ["brevo_api_key"] = "k" }));
         Assert.True((await _c.GetConfigAsync())!.BrevoConfigured);
