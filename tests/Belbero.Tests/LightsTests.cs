@@ -75,7 +75,7 @@ public sealed class LightsTests(AgentFixture agent) : IClassFixture<AgentFixture
     }
 
     [AvaloniaFact]
-    public async Task Wheel_pick_goes_to_the_tapped_light_and_its_favourites_and_nowhere_without_one()
+    public async Task Wheel_pick_goes_to_the_tapped_light_a_drag_keeps_one_favourite_and_nothing_goes_without_a_light()
     {
         var (vm, _, window) = await agent.OpenAppAsync(null, 1400, 1100);
         var wheel = Find<Canvas>(window, c => c.DataContext == vm.Devices);
@@ -93,6 +93,18 @@ public sealed class LightsTests(AgentFixture agent) : IClassFixture<AgentFixture
         await cuisine.SendCommand.ExecutionTask!;
         Assert.Equal("#FF0000", await WledColor("10.20.0.42"));
         Assert.Equal(["#FF0000"], cuisine.CouleursPerso);
+
+        window.MouseDown(At(window, wheel, new Point(200, 135)), MouseButton.Left); // one drag, two moves
+        foreach (var p in new Point[] { new(135, 200), new(70, 135) })
+        {
+            window.MouseMove(At(window, wheel, p), RawInputModifiers.LeftMouseButton);
+            await cuisine.SendCommand.ExecutionTask!;
+        }
+        window.MouseUp(At(window, wheel, new Point(70, 135)), MouseButton.Left);
+        var last = vm.Devices.PickedColor;
+        var hex = $"#{last.R:X2}{last.G:X2}{last.B:X2}";
+        Assert.Equal(["#FF0000", hex], cuisine.CouleursPerso);
+        Assert.Equal(hex, await WledColor("10.20.0.42"));
 
         Click(window, Card(window, Tile(vm, "Bande TV")), new Point(120, 60));
         Assert.False(cuisine.Selected);

@@ -17,18 +17,23 @@ public partial class DevicesViewModel : ObservableObject
     [ObservableProperty] private DeviceTileVm? _selected;
     private Color _pickedColor;
 
-    /// <summary>The colour picked on the wheel or with the eyedropper: it goes to the selected light and its favourites.</summary>
+    /// <summary>The colour picked on the wheel or with the eyedropper: the selected light follows it.</summary>
     public Color PickedColor
     {
         get => _pickedColor;
         set
         {
             SetProperty(ref _pickedColor, value);
-            if (Selected is not { } tile) return;
-            var hex = $"#{value.R:X2}{value.G:X2}{value.B:X2}";
-            if (!tile.CouleursPerso.Contains(hex)) tile.CouleursPerso.Add(hex);
-            tile.SendCommand.Execute(hex);
+            Selected?.SendCommand.Execute(PickedHex);
         }
+    }
+
+    string PickedHex => $"#{_pickedColor.R:X2}{_pickedColor.G:X2}{_pickedColor.B:X2}";
+
+    /// <summary>Adds the picked colour to the selected light's favourites, once: at the end of a wheel gesture, or for the eyedropper's pick.</summary>
+    public void KeepPickedColor()
+    {
+        if (Selected is { } tile && !tile.CouleursPerso.Contains(PickedHex)) tile.CouleursPerso.Add(PickedHex);
     }
 
     /// <summary>The WLED lights, then the Govee ones, each under the name the agent's prefs give it.</summary>
@@ -65,6 +70,7 @@ public partial class DevicesViewModel : ObservableObject
     public Task PickedFromScreenAsync(Color color)
     {
         PickedColor = color;
+        KeepPickedColor();
         return Selected?.SendCommand.ExecutionTask ?? Task.CompletedTask;
     }
 }

@@ -211,6 +211,13 @@ public partial class MainView : UserControl
         Canvas.SetTop(WheelSelector, c + Math.Sin(a) * r - WheelSelector.Height / 2);
     }
 
+    // One wheel gesture keeps one favourite: the colour where the left button is released.
+    private void OnWheelReleased(object? sender, PointerReleasedEventArgs e)
+    {
+        if (e.InitialPressMouseButton == MouseButton.Left && sender is Canvas { DataContext: DevicesViewModel vm })
+            vm.KeepPickedColor();
+    }
+
     // Cuentagotas: color tomado de la pantalla y entregado al panel de
     // dispositivos.
     private async void OnEyedropper(object? sender, RoutedEventArgs e)
