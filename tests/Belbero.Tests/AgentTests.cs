@@ -7,10 +7,13 @@ using System.Net.Sockets;
 using Belbero.Agent;
 using Belbero.App.Services;
 using Belbero.Contracts;
+using Avalonia.Automation.Peers;
+using Avalonia.Automation.Provider;
 using Avalonia.Controls;
 using Avalonia.Threading;
 using Belbero.App.ViewModels;
 using Belbero.App.Views;
+using CommunityToolkit.Mvvm.Input;
 using Microsoft.AspNetCore.Builder;
 
 namespace Belbero.Tests;
@@ -45,6 +48,17 @@ public sealed class AgentFixture : IAsyncLifetime
         if (chip is not null) view.FindControl<RadioButton>(chip)!.IsChecked = true;
         Dispatcher.UIThread.RunJobs();
         return (vm, view, window);
+    }
+
+    /// <summary>A user's click through the button's automation peer.</summary>
+    public static void Invoke(Button b) => ((IInvokeProvider)ControlAutomationPeer.CreatePeerForElement(b)).Invoke();
+
+    /// <summary>A user's click: the button runs its command, awaited to its end.</summary>
+    public static async Task Click(Button b)
+    {
+        Invoke(b);
+        if (b.Command is IAsyncRelayCommand { ExecutionTask: { } running }) await running;
+        Dispatcher.UIThread.RunJobs();
     }
 }
 

@@ -3,16 +3,14 @@
 // agent's next read gives, on items no other test of this class touches.
 #pragma warning disable xUnit1051 // the client calls run with their default tokens, as the app makes them
 using Avalonia;
-using Avalonia.Automation.Peers;
-using Avalonia.Automation.Provider;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Belbero.App.ViewModels;
 using Belbero.App.Views;
 using CommunityToolkit.Mvvm.Input;
+using static Belbero.Tests.AgentFixture;
 
 namespace Belbero.Tests;
 
@@ -26,16 +24,6 @@ public sealed class HouseholdTests(AgentFixture agent) : IClassFixture<AgentFixt
 
     static Button Btn(Visual scope, string content) => All<Button>(scope).Single(b => b.Content as string == content);
     static Button Header(Visual card) => All<Button>(card).First();
-
-    /// <summary>A user's click: the button runs its command, awaited to its end.</summary>
-    static void Invoke(Button b) => ((IInvokeProvider)ControlAutomationPeer.CreatePeerForElement(b)).Invoke();
-
-    static async Task Click(Button b)
-    {
-        Invoke(b);
-        if (b.Command is IAsyncRelayCommand { ExecutionTask: { } task }) await task;
-        Dispatcher.UIThread.RunJobs();
-    }
 
     static bool Shows(Visual scope, string text) =>
         All<TextBlock>(scope).Any(t => t.Text == text && t.IsEffectivelyVisible);

@@ -2,8 +2,6 @@
 // against the agent stand-in: each test works the view's own rows and buttons, then checks what the
 // agent's next read and the view show.
 #pragma warning disable xUnit1051 // the client calls run with their default tokens, as the app makes them
-using Avalonia.Automation.Peers;
-using Avalonia.Automation.Provider;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Shapes;
@@ -17,7 +15,7 @@ using Belbero.App.Services;
 using Belbero.App.ViewModels;
 using Belbero.App.Views;
 using Belbero.Contracts;
-using CommunityToolkit.Mvvm.Input;
+using static Belbero.Tests.AgentFixture;
 
 namespace Belbero.Tests;
 
@@ -33,14 +31,6 @@ public sealed class ServicesTests(AgentFixture agent) : IClassFixture<AgentFixtu
         root.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == content && b.IsEffectivelyVisible);
 
     static IEnumerable<string?> Texts(Control root) => root.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text);
-
-    /// <summary>Clicks the button as a user does, then awaits the command it started.</summary>
-    static async Task Click(Button button)
-    {
-        ((IInvokeProvider)ControlAutomationPeer.CreatePeerForElement(button)).Invoke();
-        if (button.Command is IAsyncRelayCommand { ExecutionTask: { } running }) await running;
-        Dispatcher.UIThread.RunJobs();
-    }
 
     static Color Dot(Control row) => ((ISolidColorBrush)row.GetVisualDescendants().OfType<Ellipse>().First().Fill!).Color;
 
