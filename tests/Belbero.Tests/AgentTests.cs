@@ -170,6 +170,14 @@ public sealed class AgentTests(AgentFixture agent) : IClassFixture<AgentFixture>
         Assert.True(await _c.PingAsync());
         var s = (await _c.RunSpeedTestAsync())!;
         Assert.True(s.DownloadMbps > 0 && s.UploadMbps > 0 && s.LatencyMs >= 0);
+        // An agent whose speed test takes longer than the client's usual 8 s still gives its result.
+        await using var slow = WebApplication.CreateSlimBuilder().Build();
+        slow.Urls.Add("http://127.0.0.1:0");
+        slow.MapPost("/api/network/speedtest", async () => { await Task.Delay(TimeSpan.FromSeconds(9)); return s; });
+        await slow.StartAsync();
+        var c = new BelberoClient();
+        c.Configure(slow.Urls.First(), "");
+        Assert.Equal(s, await c.RunSpeedTestAsync());
         var m = (await _c.GetMetricsAsync())!;
         Assert.True(m.UptimeSeconds > 0 && m.MemoryPercent is > 0 and <= 100 && m.DiskPercent is >= 0 and <= 100 && m.CpuPercent is >= 0 and <= 100);
     }

@@ -12,10 +12,13 @@ namespace Belbero.App.Services
     public sealed class BelberoClient
     {
         /// <summary>
-        /// One client serves every call, so default headers set here apply to all requests, and
-        /// this 8-second timeout bounds every request that has no shorter token of its own.
+        /// One client serves every call but the speed test, so default headers set here apply to
+        /// all requests, and this 8-second timeout bounds every request that has no shorter token
+        /// of its own.
         /// </summary>
         private readonly HttpClient _http = new() { Timeout = TimeSpan.FromSeconds(8) };
+        /// <summary>The speed test's client: only its own 60-second token bounds it.</summary>
+        private readonly HttpClient _speedTestHttp = new() { Timeout = Timeout.InfiniteTimeSpan };
         private string _baseUrl = "http://127.0.0.1:5199";
         private string _apiKey = "";
 
@@ -528,10 +531,13 @@ namespace Belbero.App.Services
             try
             {
                 // The linked source cancels when either the caller's token fires or 60 seconds
-                // pass. It is used for both sending and reading the body.
+                // pass. It is used for both sending and reading the body. The request carries the
+                // shared client's headers.
                 using var cts = CancellationTokenSource.CreateLinkedTokenSource(ct);
                 cts.CancelAfter(TimeSpan.FromSeconds(60));
-                var resp = await _http.PostAsync(_baseUrl + "/api/network/speedtest", null, cts.Token);
+                using var req = new HttpRequestMessage(HttpMethod.Post, _baseUrl + "/api/network/speedtest");
+                foreach (var h in _http.DefaultRequestHeaders) req.Headers.TryAddWithoutValidation(h.Key, h.Value);
+                var resp = await _speedTestHttp.SendAsync(req, cts.Token);
                 return resp.IsSuccessStatusCode ? await resp.Content.ReadFromJsonAsync<SpeedTestResult>(cts.Token) : null;
             }
             catch { return null; }

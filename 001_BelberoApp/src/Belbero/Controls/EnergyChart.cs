@@ -17,6 +17,9 @@ namespace Belbero.Controls
         public IBrush? BarFillBrush { get; set; }      // null → Ember avec 55% alpha
         public IBrush? GridBrush { get; set; }         // null → Edge
 
+        // Values added or removed once the chart is shown are drawn at once.
+        public EnergyChart() => Values.CollectionChanged += (_, _) => InvalidateVisual();
+
         public override void Render(DrawingContext ctx)
         {
             var vals = Values;                 // dernier = plus récent = droite (axe temps)
