@@ -89,7 +89,9 @@ public partial class MediaViewModel : ObservableObject
 
     private void Fill(ObservableCollection<MediaResultVm> col, IReadOnlyList<MediaItem>? items)
     {
+        var old = col.ToList();
         col.Clear();
+        foreach (var tile in old) tile.Poster?.Dispose();
         if (items == null) return;
         foreach (var it in items) col.Add(new MediaResultVm(_client, it, this));
     }

@@ -45,7 +45,7 @@ public partial class EyedropperWindow : Window
     /// <summary>Capture l'écran puis ouvre la pipette ; renvoie la couleur choisie ou null.</summary>
     public static async Task<Color?> PickAsync(Window owner)
     {
-        var shot = await ScreenColorPicker.CaptureAsync();   // null si pas de capture
+        using var shot = await ScreenColorPicker.CaptureAsync();   // null si pas de capture
         // With no capture, the window never opens and the result is null.
         if (shot == null) return null;                       // ← l'UI n'ouvre pas
         var w = new EyedropperWindow(shot);
