@@ -7,8 +7,8 @@ using Belbero.Contracts;
 namespace Belbero.App.ViewModels;
 
 /// <summary>
-/// One list of streaming services, the household's or the user's own: its chips (MainView.9's
-/// BuildRemovableAccountCard) and the catalogue's services it lacks (MainView.10's BuildButtonContent).
+/// One list of streaming services, the household's or the user's own: its chips (MainView.DeviceCardsAndChips's
+/// BuildRemovableAccountCard) and the catalogue's services it lacks (MainView.AddServiceButton's BuildButtonContent).
 /// </summary>
 public partial class StreamingListVm : ObservableObject
 {

@@ -34,7 +34,7 @@ public partial class MainView : UserControl
         MediaSeries.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildSecondWrapPanel);
         MediaYoutube.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildThirdWrapPanel);
         MediaMusic.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildFourthWrapPanel);
-        // Services: the service rows (MainView.3), the Hyperion component rows and the Homebridge tiles (MainView.4).
+        // Services: the service rows (MainView.ServiceRow), the Hyperion component rows and the Homebridge tiles (MainView.ServiceDetail).
         ServicesList.ItemTemplate = ItemTemplate(XamlBuildClosure.Build_10);
         HyComponentsList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildMainGrid);
         HbDevicesList.ItemTemplate = (IDataTemplate)XamlBuildClosure.BuildDeviceTemplate(_builderServices);
@@ -50,7 +50,7 @@ public partial class MainView : UserControl
         BoxDeviceList.ItemTemplate = (IDataTemplate)XamlBuildClosure.BuildItemTemplate(_builderServices);
         BoxDeviceList.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildFirstWrapPanel);
         PortForwardList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildStatusGrid);
-        // The media cards' placeholder icon (MainView.13) reads this key.
+        // The media cards' placeholder icon (MainView.MediaCard) reads this key.
         Resources["IcoTv"] = BuildCardIconGeometry();
 
         // Layout adaptativo real: el shell alterna la clase `narrow` y redefine

@@ -7,7 +7,7 @@ using Belbero.Contracts;
 namespace CompiledAvaloniaXaml;
 
 /// <summary>
-/// The property infos that the code-built templates of MainView (.3, .7, .12) hand to their
+/// The property infos that the code-built templates of MainView (ServiceRow, AccountCard, PortForwardRow) hand to their
 /// compiled bindings: each names one property of the row's item or of the list's view model.
 /// </summary>
 internal static class XamlIlHelpers
@@ -15,7 +15,7 @@ internal static class XamlIlHelpers
     private static IPropertyInfo Get<T, TValue>(string name, Func<T, TValue> get) =>
         new ClrPropertyInfo(name, o => get((T)o), null, typeof(TValue));
 
-    // MainView.3 — a ServiceItem row, then the MainViewModel commands of its buttons.
+    // MainView.ServiceRow — a ServiceItem row, then the MainViewModel commands of its buttons.
     public static IPropertyInfo bey() => Get<ServiceItem, IBrush>(nameof(ServiceItem.StateBrush), s => s.StateBrush);
     public static IPropertyInfo bfa() => Get<ServiceItem, string>(nameof(ServiceItem.Summary), s => s.Summary);
     public static IPropertyInfo bfc() => Get<ServiceItem, string>(nameof(ServiceItem.Name), s => s.Name);
@@ -27,7 +27,7 @@ internal static class XamlIlHelpers
     public static IPropertyInfo bfp() => Get<MainViewModel, ICommand>(nameof(MainViewModel.StopCommand), m => m.StopCommand);
     public static IPropertyInfo bfr() => Get<MainViewModel, ICommand>(nameof(MainViewModel.RestartCommand), m => m.RestartCommand);
 
-    // MainView.7 — an account card.
+    // MainView.AccountCard — an account card.
     public static IPropertyInfo AccountToggleCommandInfo() => Get<AccountCardVm, ICommand>(nameof(AccountCardVm.ToggleCommand), a => a.ToggleCommand);
     public static IPropertyInfo AccountChevronInfo() => Get<AccountCardVm, string>(nameof(AccountCardVm.Chevron), a => a.Chevron);
     public static IPropertyInfo AccountUsernameInfo() => Get<AccountCardVm, string>(nameof(AccountCardVm.Username), a => a.Username);
@@ -48,7 +48,7 @@ internal static class XamlIlHelpers
     public static IPropertyInfo AccountCardAccessItemsProperty() => Get<AccountCardVm, IReadOnlyList<ServiceAccessVm>>(nameof(AccountCardVm.AccessItems), a => a.AccessItems);
     public static IPropertyInfo AccountCardDeleteCommandProperty() => Get<AccountCardVm, ICommand>(nameof(AccountCardVm.DeleteCommand), a => a.DeleteCommand);
 
-    // MainView.12 — a port-forward row, then the BoxViewModel command of its ✕.
+    // MainView.PortForwardRow — a port-forward row, then the BoxViewModel command of its ✕.
     public static IPropertyInfo PortForwardNameInfo2() => Get<BoxPortForward, string>(nameof(BoxPortForward.Name), p => p.Name);
     public static IPropertyInfo ProtocolInfo() => Get<BoxPortForward, string>(nameof(BoxPortForward.Protocol), p => p.Protocol);
     public static IPropertyInfo ExternalPortInfo() => Get<BoxPortForward, int>(nameof(BoxPortForward.ExternalPort), p => p.ExternalPort);
