@@ -23,31 +23,31 @@ public partial class ThemeStyles : Styles
     }
 
     /// <summary>The dark palette and the two radio button templates that the styles name.</summary>
-    private static class XamlClosure_1
+    private static class Palette
     {
         private static object Solid(uint argb) => new ImmutableSolidColorBrush(argb);
 
-        public static object Build_1(IServiceProvider? sp) => Solid(0xFF0F0D14);  // Plane
-        public static object Build_2(IServiceProvider? sp) => Solid(0xFF16141C);  // Surface
-        public static object Build_3(IServiceProvider? sp) => Solid(0xFF1E1B26);  // Surface2
-        public static object Build_4(IServiceProvider? sp) => Solid(0xFF252229);  // Surface3
-        public static object Build_5(IServiceProvider? sp) => Solid(0xFF1A1730);  // SurfaceHi
-        public static object Build_6(IServiceProvider? sp) => Solid(0xFF2B2830);  // Edge
-        public static object Build_7(IServiceProvider? sp) => Solid(0xFF3D3946);  // EdgeStrong
-        public static object Build_8(IServiceProvider? sp) => Solid(0xFF2B2830);  // Grid
-        public static object Build_9(IServiceProvider? sp) => Solid(0xFFF2EFF7);  // Ink
-        public static object Build_10(IServiceProvider? sp) => Solid(0xFFC9C3D9); // Ink2
-        public static object Build_11(IServiceProvider? sp) => Solid(0xFF8D84B0); // Ink3
-        public static object Build_12(IServiceProvider? sp) => Solid(0xFFFF7A2E); // Accent
-        public static object Build_13(IServiceProvider? sp) => Solid(0xFFFF9D63); // AccentHi
-        public static object Build_14(IServiceProvider? sp) => Solid(0xFF3A2418); // AccentDim
-        public static object Build_15(IServiceProvider? sp) => Solid(0xFF0CA30C); // Good
-        public static object Build_16(IServiceProvider? sp) => Solid(0xFFFAB219); // Warning
-        public static object Build_17(IServiceProvider? sp) => Solid(0xFFFF7A2E); // Serious
-        public static object Build_18(IServiceProvider? sp) => Solid(0xFFD03B3B); // Critical
-        public static object Build_19(IServiceProvider? sp) => Solid(0xFF6A6480); // Neutral
+        public static object BuildPlane(IServiceProvider? sp) => Solid(0xFF0F0D14);
+        public static object BuildSurface(IServiceProvider? sp) => Solid(0xFF16141C);
+        public static object BuildSurface2(IServiceProvider? sp) => Solid(0xFF1E1B26);
+        public static object BuildSurface3(IServiceProvider? sp) => Solid(0xFF252229);
+        public static object BuildSurfaceHi(IServiceProvider? sp) => Solid(0xFF1A1730);
+        public static object BuildEdge(IServiceProvider? sp) => Solid(0xFF2B2830);
+        public static object BuildEdgeStrong(IServiceProvider? sp) => Solid(0xFF3D3946);
+        public static object BuildGrid(IServiceProvider? sp) => Solid(0xFF2B2830);
+        public static object BuildInk(IServiceProvider? sp) => Solid(0xFFF2EFF7);
+        public static object BuildInk2(IServiceProvider? sp) => Solid(0xFFC9C3D9);
+        public static object BuildInk3(IServiceProvider? sp) => Solid(0xFF8D84B0);
+        public static object BuildAccent(IServiceProvider? sp) => Solid(0xFFFF7A2E);
+        public static object BuildAccentHi(IServiceProvider? sp) => Solid(0xFFFF9D63);
+        public static object BuildAccentDim(IServiceProvider? sp) => Solid(0xFF3A2418);
+        public static object BuildGood(IServiceProvider? sp) => Solid(0xFF0CA30C);
+        public static object BuildWarning(IServiceProvider? sp) => Solid(0xFFFAB219);
+        public static object BuildSerious(IServiceProvider? sp) => Solid(0xFFFF7A2E);
+        public static object BuildCritical(IServiceProvider? sp) => Solid(0xFFD03B3B);
+        public static object BuildNeutral(IServiceProvider? sp) => Solid(0xFF6A6480);
 
-        public static object Build_20(IServiceProvider? sp) => new LinearGradientBrush // BrandGrad
+        public static object BuildBrandGrad(IServiceProvider? sp) => new LinearGradientBrush
         {
             StartPoint = new RelativePoint(0, 0, RelativeUnit.Relative),
             EndPoint = new RelativePoint(1, 1, RelativeUnit.Relative),
@@ -55,10 +55,10 @@ public partial class ThemeStyles : Styles
         };
 
         /// <summary>Chip: a rounded Border named chipRoot around the content.</summary>
-        public static object Build_21(IServiceProvider sp) => RadioTemplate("chipRoot", new CornerRadius(12));
+        public static object BuildChipTemplate(IServiceProvider sp) => RadioTemplate("chipRoot", new CornerRadius(12));
 
         /// <summary>Environment button: a Border named envRoot around the content.</summary>
-        public static object Build_22(IServiceProvider sp) => RadioTemplate("envRoot", new CornerRadius(8));
+        public static object BuildEnvTemplate(IServiceProvider sp) => RadioTemplate("envRoot", new CornerRadius(8));
 
         private static TemplateResult<Control> RadioTemplate(string name, CornerRadius radius)
         {

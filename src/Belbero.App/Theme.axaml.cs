@@ -26,26 +26,26 @@ public partial class ThemeStyles
         resources.EnsureCapacity(resources.Count + 20);
         // Deferred entries are built on first lookup, so each brush is created the first time a
         // style below asks for it.
-        resources.AddDeferred("Plane", XamlClosure_1.Build_1);
-        resources.AddDeferred("Surface", XamlClosure_1.Build_2);
-        resources.AddDeferred("Surface2", XamlClosure_1.Build_3);
-        resources.AddDeferred("Surface3", XamlClosure_1.Build_4);
-        resources.AddDeferred("SurfaceHi", XamlClosure_1.Build_5);
-        resources.AddDeferred("Edge", XamlClosure_1.Build_6);
-        resources.AddDeferred("EdgeStrong", XamlClosure_1.Build_7);
-        resources.AddDeferred("Grid", XamlClosure_1.Build_8);
-        resources.AddDeferred("Ink", XamlClosure_1.Build_9);
-        resources.AddDeferred("Ink2", XamlClosure_1.Build_10);
-        resources.AddDeferred("Ink3", XamlClosure_1.Build_11);
-        resources.AddDeferred("Accent", XamlClosure_1.Build_12);
-        resources.AddDeferred("AccentHi", XamlClosure_1.Build_13);
-        resources.AddDeferred("AccentDim", XamlClosure_1.Build_14);
-        resources.AddDeferred("Good", XamlClosure_1.Build_15);
-        resources.AddDeferred("Warning", XamlClosure_1.Build_16);
-        resources.AddDeferred("Serious", XamlClosure_1.Build_17);
-        resources.AddDeferred("Critical", XamlClosure_1.Build_18);
-        resources.AddDeferred("Neutral", XamlClosure_1.Build_19);
-        resources.AddDeferred("BrandGrad", XamlClosure_1.Build_20);
+        resources.AddDeferred("Plane", Palette.BuildPlane);
+        resources.AddDeferred("Surface", Palette.BuildSurface);
+        resources.AddDeferred("Surface2", Palette.BuildSurface2);
+        resources.AddDeferred("Surface3", Palette.BuildSurface3);
+        resources.AddDeferred("SurfaceHi", Palette.BuildSurfaceHi);
+        resources.AddDeferred("Edge", Palette.BuildEdge);
+        resources.AddDeferred("EdgeStrong", Palette.BuildEdgeStrong);
+        resources.AddDeferred("Grid", Palette.BuildGrid);
+        resources.AddDeferred("Ink", Palette.BuildInk);
+        resources.AddDeferred("Ink2", Palette.BuildInk2);
+        resources.AddDeferred("Ink3", Palette.BuildInk3);
+        resources.AddDeferred("Accent", Palette.BuildAccent);
+        resources.AddDeferred("AccentHi", Palette.BuildAccentHi);
+        resources.AddDeferred("AccentDim", Palette.BuildAccentDim);
+        resources.AddDeferred("Good", Palette.BuildGood);
+        resources.AddDeferred("Warning", Palette.BuildWarning);
+        resources.AddDeferred("Serious", Palette.BuildSerious);
+        resources.AddDeferred("Critical", Palette.BuildCritical);
+        resources.AddDeferred("Neutral", Palette.BuildNeutral);
+        resources.AddDeferred("BrandGrad", Palette.BuildBrandGrad);
         // Assigned before the first Resource call. Otherwise TryGetResource would find nothing and
         // every setter would get null.
         rootInstance.Resources = resources;
@@ -118,12 +118,12 @@ public partial class ThemeStyles
                 new Setter(InputElement.CursorProperty, new Cursor(StandardCursorType.Hand)),
                 new Setter(TemplatedControl.TemplateProperty, new ControlTemplate
                 {
-                    Content = new Func<IServiceProvider, object>(XamlClosure_1.Build_21)
+                    Content = new Func<IServiceProvider, object>(Palette.BuildChipTemplate)
                 })
             }
         });
         // Reaches into the chip template for the Border named "chipRoot". The template from
-        // Build_21 must keep that name, or hover and checked colours silently stop applying.
+        // BuildChipTemplate must keep that name, or hover and checked colours silently stop applying.
         rootInstance.Add(new Style(x => x.OfType<RadioButton>().Class("chip").Class(":pointerover").Template().OfType<Border>().Name("chipRoot"))
         {
             Setters =
@@ -160,11 +160,11 @@ public partial class ThemeStyles
                 new Setter(InputElement.CursorProperty, new Cursor(StandardCursorType.Hand)),
                 new Setter(TemplatedControl.TemplateProperty, new ControlTemplate
                 {
-                    Content = new Func<IServiceProvider, object>(XamlClosure_1.Build_22)
+                    Content = new Func<IServiceProvider, object>(Palette.BuildEnvTemplate)
                 })
             }
         });
-        // Depends on the env template from Build_22 naming its Border "envRoot".
+        // Depends on the env template from BuildEnvTemplate naming its Border "envRoot".
         rootInstance.Add(new Style(x => x.OfType<RadioButton>().Class("env").Class(":pointerover").Template().OfType<Border>().Name("envRoot"))
         {
             Setters = { new Setter(Border.BorderBrushProperty, Resource("Accent")) }

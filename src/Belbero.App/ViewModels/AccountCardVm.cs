@@ -5,7 +5,7 @@ using Belbero.Contracts;
 
 namespace Belbero.App.ViewModels;
 
-/// <summary>One account card of the accounts section (MainView.AccountCard's BuildRootView).</summary>
+/// <summary>One account card of the accounts section (MainView.AccountCard's BuildAccountCard).</summary>
 public partial class AccountCardVm : ExpandableCardVm
 {
     private readonly BelberoClient _client;

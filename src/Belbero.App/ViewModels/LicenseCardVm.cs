@@ -4,7 +4,7 @@ using Belbero.Contracts;
 
 namespace Belbero.App.ViewModels;
 
-/// <summary>One licence card of the licences section (MainView.LicenseCard's BuildMainView).</summary>
+/// <summary>One licence card of the licences section (MainView.LicenseCard's BuildLicenseCard).</summary>
 public partial class LicenseCardVm : ExpandableCardVm
 {
     private readonly BelberoClient _client;

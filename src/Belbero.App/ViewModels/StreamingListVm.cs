@@ -8,7 +8,7 @@ namespace Belbero.App.ViewModels;
 
 /// <summary>
 /// One list of streaming services, the household's or the user's own: its chips (MainView.DeviceCardsAndChips's
-/// BuildRemovableAccountCard) and the catalogue's services it lacks (MainView.AddServiceButton's BuildButtonContent).
+/// BuildRemovableServiceChip) and the catalogue's services it lacks (MainView.AddServiceButton's BuildAddServiceButton).
 /// </summary>
 public partial class StreamingListVm : ObservableObject
 {

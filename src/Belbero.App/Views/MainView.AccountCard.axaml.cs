@@ -21,7 +21,7 @@ namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    private partial class XamlBuildClosure
+    private partial class TemplateBuilders
     {
         /// <summary>
         /// This resolves the key once through the XAML service provider, as a static lookup. The
@@ -51,7 +51,7 @@ public partial class MainView : UserControl
             return t;
         }
 
-        public static object BuildRootView(IServiceProvider sp)
+        public static object BuildAccountCard(IServiceProvider sp)
         {
             var card = new Border
             {
@@ -224,7 +224,7 @@ public partial class MainView : UserControl
             var services = new ItemsControl
             {
                 ItemsPanel = new FuncTemplate<Panel>(() => (Panel)BuildWrapPanelHost(sp)),
-                ItemTemplate = new FuncDataTemplate<StreamingService>((_, _) => (Control)BuildRemovableAccountCard(sp)),
+                ItemTemplate = new FuncDataTemplate<StreamingService>((_, _) => (Control)BuildRemovableServiceChip(sp)),
             };
             services.Bind(ItemsControl.ItemsSourceProperty, BindingFor(sp, XamlIlHelpers.AccountCardServicesProperty()));
             servicesPanel.Children.Add(services);
@@ -260,7 +260,7 @@ public partial class MainView : UserControl
             access.ItemsPanel = new FuncTemplate<Panel>(() => (Panel)BuildWrapPanelContainer(sp));
             // The template is typed to ServiceAccessVm, so the access items must be of that type
             // to render with it.
-            access.ItemTemplate = new FuncDataTemplate<ServiceAccessVm>((_, _) => (Control)BuildAccessTemplate(sp));
+            access.ItemTemplate = new FuncDataTemplate<ServiceAccessVm>((_, _) => (Control)BuildAccessButton(sp));
             accessPanel.Children.Add(access);
 
             var accessHint = new TextBlock
@@ -293,7 +293,7 @@ public partial class MainView : UserControl
         /// One household service on a guest's card: an "access" button, with "on" while the guest
         /// may launch it; a click asks the agent to switch it.
         /// </summary>
-        public static object BuildAccessTemplate(IServiceProvider sp)
+        public static object BuildAccessButton(IServiceProvider sp)
         {
             var button = new Button { FontSize = 11, Margin = new Thickness(0, 0, 6, 6), Padding = new Thickness(9, 4, 9, 4) };
             button.Classes.Add("access");

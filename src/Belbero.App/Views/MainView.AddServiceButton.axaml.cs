@@ -16,9 +16,9 @@ namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    private partial class XamlBuildClosure
+    private partial class TemplateBuilders
     {
-        public static object BuildButtonContent(IServiceProvider serviceProvider)
+        public static object BuildAddServiceButton(IServiceProvider serviceProvider)
         {
             var button = new Button
             {
@@ -73,11 +73,11 @@ public partial class MainView : UserControl
             return button;
         }
 
-        public static object BuildItemTemplate(IServiceProvider serviceProvider)
+        public static object BuildBoxDeviceTemplate(IServiceProvider serviceProvider)
         {
-            // The template matches only BoxDeviceVm items. The cast throws if BuildContent returns
+            // The template matches only BoxDeviceVm items. The cast throws if BuildBoxDeviceCard returns
             // something that is not a Control.
-            return new FuncDataTemplate<BoxDeviceVm>((_, _) => (Control)BuildContent(serviceProvider));
+            return new FuncDataTemplate<BoxDeviceVm>((_, _) => (Control)BuildBoxDeviceCard(serviceProvider));
         }
     }
 }

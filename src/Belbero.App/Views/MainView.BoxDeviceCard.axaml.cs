@@ -14,14 +14,14 @@ namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    private partial class XamlBuildClosure
+    private partial class TemplateBuilders
     {
         /// <summary>
         /// Builds one device card in code and returns it as the root. No DataContext is set here,
         /// so every binding resolves against whatever device item the card inherits; a property
         /// missing from that item leaves its target at the default.
         /// </summary>
-        public static object BuildContent(IServiceProvider serviceProvider)
+        public static object BuildBoxDeviceCard(IServiceProvider serviceProvider)
         {
             var body = new StackPanel { Spacing = 8 };
 

@@ -10,7 +10,7 @@ namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    private partial class XamlBuildClosure
+    private partial class TemplateBuilders
     {
         /// <summary>
         /// Builds the card used for device or session entries; the service provider parameter is
@@ -104,7 +104,7 @@ public partial class MainView : UserControl
             return new WrapPanel();
         }
 
-        public static object BuildRemovableAccountCard(IServiceProvider serviceProvider)
+        public static object BuildRemovableServiceChip(IServiceProvider serviceProvider)
         {
             // The corner radius of 14 is large relative to the padding, giving the pill shape; the
             // right and bottom margins space chips apart when the wrap panel breaks lines.

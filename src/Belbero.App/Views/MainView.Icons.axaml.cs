@@ -27,7 +27,7 @@ public partial class MainView : UserControl
     private static Geometry BuildPlayPauseIconGeometry() =>
         StreamGeometry.Parse("M5 5 L11 9.5 L5 14 Z M13.5 5 H15.5 V14 H13.5 Z M17.5 5 H19.5 V14 H17.5 Z");
 
-    private static Geometry BuildCardIconGeometry() =>
+    private static Geometry BuildTvIconGeometry() =>
         StreamGeometry.Parse("M3.5 5.5 H20.5 V15.5 H3.5 Z M9 18.5 H15");
 
     private static Geometry BuildChevronLeftIconGeometry() =>

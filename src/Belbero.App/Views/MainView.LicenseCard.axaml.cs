@@ -13,9 +13,9 @@ namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    private partial class XamlBuildClosure
+    private partial class TemplateBuilders
     {
-        public static object BuildMainView(IServiceProvider serviceProvider)
+        public static object BuildLicenseCard(IServiceProvider serviceProvider)
         {
             var card = new Border
             {

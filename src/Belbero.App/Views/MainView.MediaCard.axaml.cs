@@ -14,13 +14,13 @@ namespace Belbero.App.Views;
 
 public partial class MainView
 {
-    private partial class XamlBuildClosure
+    private partial class TemplateBuilders
     {
         /// <summary>
         /// Bindings resolve against each item's DataContext: Poster, Title, Subtitle, Launching and
         /// LaunchCommand.
         /// </summary>
-        public static object BuildCardContent(IServiceProvider services)
+        public static object BuildMediaResultCard(IServiceProvider services)
         {
             var card = new Border
             {

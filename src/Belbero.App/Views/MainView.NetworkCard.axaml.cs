@@ -14,10 +14,10 @@ namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    private partial class XamlBuildClosure
+    private partial class TemplateBuilders
     {
         // Device card: identity row, then per-device network controls.
-        public static object BuildRoot(IServiceProvider serviceProvider)
+        public static object BuildNetworkDeviceCard(IServiceProvider serviceProvider)
         {
             // Resolves the hosting MainView through the root object provider; it may be null, so
             // every use below is guarded and resource lookups and grid-loaded hooks are simply

@@ -15,7 +15,7 @@ namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    private partial class XamlBuildClosure
+    private partial class TemplateBuilders
     {
         /// <summary>
         /// Returns a new panel on every call, so no two item lists share a panel instance.
@@ -40,7 +40,7 @@ public partial class MainView : UserControl
             return new WrapPanel();
         }
 
-        public static object BuildStatusGrid(IServiceProvider serviceProvider)
+        public static object BuildPortForwardRow(IServiceProvider serviceProvider)
         {
             // The name column takes whatever width is left. Protocol, port and delete button size
             // to their content, so a long name is squeezed before they are.
@@ -61,7 +61,7 @@ public partial class MainView : UserControl
             Grid.SetColumn(nameText, 0);
             nameText.Bind(TextBlock.TextProperty, new CompiledBindingExtension(
                 new CompiledBindingPathBuilder()
-                    .Property(XamlIlHelpers.PortForwardNameInfo2(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
+                    .Property(XamlIlHelpers.PortForwardNameInfo(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
                     .Build()));
             // If "Ink" does not resolve to a brush, the name keeps its inherited foreground.
             if (new StaticResourceExtension("Ink").ProvideValue(serviceProvider) is IBrush ink)
@@ -121,12 +121,12 @@ public partial class MainView : UserControl
 
         public static object BuildMediaResultTemplate(IServiceProvider serviceProvider)
         {
-            // Applies to MediaResultVm items. The card is built through BuildCardContent each time
+            // Applies to MediaResultVm items. The card is built through BuildMediaResultCard each time
             // the template is used, so each item gets its own controls.
             return new DataTemplate
             {
                 DataType = typeof(MediaResultVm),
-                Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(BuildCardContent, serviceProvider)
+                Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(BuildMediaResultCard, serviceProvider)
             };
         }
     }

@@ -12,13 +12,13 @@ namespace Belbero.App.Views;
 
 public partial class MainView : UserControl
 {
-    private partial class XamlBuildClosure
+    private partial class TemplateBuilders
     {
         /// <summary>
         /// Row template for a detail entry. The label takes the remaining width, and the value and
         /// action button size to their content on the right.
         /// </summary>
-        public static object BuildMainGrid(IServiceProvider services)
+        public static object BuildHyperionComponentRow(IServiceProvider services)
         {
             var grid = new Grid
             {

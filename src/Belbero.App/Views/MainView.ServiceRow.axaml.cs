@@ -18,7 +18,7 @@ public partial class MainView : UserControl
     /// <summary>
     /// Holds the factory that creates the service row template used inside this view.
     /// </summary>
-    private partial class XamlBuildClosure
+    private partial class TemplateBuilders
     {
         /// <summary>
         /// Builds one service row as a bordered card holding a four-column grid: dot, text stack,
@@ -29,7 +29,7 @@ public partial class MainView : UserControl
         /// later changes to those resources do not reach rows that already exist. The 6 bottom
         /// margin is the only spacing between stacked rows.
         /// </summary>
-        public static object Build_10(System.IServiceProvider serviceProvider) => new Avalonia.Controls.Border
+        public static object BuildServiceRow(System.IServiceProvider serviceProvider) => new Avalonia.Controls.Border
         {
             [Avalonia.Controls.Border.BackgroundProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"Surface3").ProvideValue(serviceProvider),
             [Avalonia.Controls.Border.BorderBrushProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"Edge").ProvideValue(serviceProvider),
@@ -54,7 +54,7 @@ public partial class MainView : UserControl
                         // change-notifying accessor, so the dot recolours only if the item raises
                         // PropertyChanged for that property. The 10 right margin is the only gap
                         // between the 9×9 dot and the text column.
-                        [!Avalonia.Controls.Shapes.Shape.FillProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.bey(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
+                        [!Avalonia.Controls.Shapes.Shape.FillProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.ServiceStateBrushInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
                         [Avalonia.Controls.Grid.ColumnProperty] = 0,
                         Width = 9d,
                         Height = 9d,
@@ -69,16 +69,16 @@ public partial class MainView : UserControl
                         {
                             new Avalonia.Controls.TextBlock
                             {
-                                // Name line bound to the row item. It keeps the Ink brush and
-                                // fixed 12 size here, while the detail line below takes its look
-                                // from the "sub" style class instead.
-                                [!Avalonia.Controls.TextBlock.TextProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.bfa(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
+                                // Readable label line (Summary) bound to the row item. It keeps
+                                // the Ink brush and fixed 12 size here, while the technical name
+                                // below takes its look from the "sub" style class instead.
+                                [!Avalonia.Controls.TextBlock.TextProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.ServiceSummaryInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
                                 [Avalonia.Controls.TextBlock.ForegroundProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"Ink").ProvideValue(serviceProvider),
                                 FontSize = 12d
                             },
                             new Avalonia.Controls.TextBlock
                             {
-                                [!Avalonia.Controls.TextBlock.TextProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.bfc(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
+                                [!Avalonia.Controls.TextBlock.TextProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.ServiceNameInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
                                 Classes = { "sub" }
                             }
                         }
@@ -86,7 +86,7 @@ public partial class MainView : UserControl
                     new Avalonia.Controls.TextBlock
                     {
                         [Avalonia.Controls.Grid.ColumnProperty] = 2,
-                        [!Avalonia.Controls.TextBlock.TextProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.bff(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
+                        [!Avalonia.Controls.TextBlock.TextProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.ServiceStateTextInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
                         Classes = { "flabel" },
                         Margin = new Avalonia.Thickness(0d, 0d, 10d, 0d)
                     },
@@ -114,8 +114,8 @@ public partial class MainView : UserControl
                                 Classes = { "icon" },
                                 FontSize = 11d,
                                 [Avalonia.Controls.ToolTip.TipProperty] = "Ouvrir l'interface web",
-                                [!Avalonia.Visual.IsVisibleProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.bfh(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
-                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.bfj(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
+                                [!Avalonia.Visual.IsVisibleProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.ServiceHasWebInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
+                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.OpenWebCommandInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
                                 [!Avalonia.Controls.Button.CommandParameterProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension().ProvideValue(serviceProvider)
                             },
                             new Avalonia.Controls.Button
@@ -124,7 +124,7 @@ public partial class MainView : UserControl
                                 Classes = { "icon" },
                                 FontSize = 11d,
                                 [Avalonia.Controls.ToolTip.TipProperty] = "Vue expert",
-                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.bfl(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
+                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.OpenDetailsCommandInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
                                 [!Avalonia.Controls.Button.CommandParameterProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension().ProvideValue(serviceProvider)
                             },
                             new Avalonia.Controls.Button
@@ -133,7 +133,7 @@ public partial class MainView : UserControl
                                 Classes = { "icon" },
                                 FontSize = 11d,
                                 [Avalonia.Controls.ToolTip.TipProperty] = "Démarrer",
-                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.bfn(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
+                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.StartCommandInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
                                 [!Avalonia.Controls.Button.CommandParameterProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension().ProvideValue(serviceProvider)
                             },
                             new Avalonia.Controls.Button
@@ -142,7 +142,7 @@ public partial class MainView : UserControl
                                 Classes = { "icon" },
                                 FontSize = 11d,
                                 [Avalonia.Controls.ToolTip.TipProperty] = "Arrêter",
-                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.bfp(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
+                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.StopCommandInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
                                 [!Avalonia.Controls.Button.CommandParameterProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension().ProvideValue(serviceProvider)
                             },
                             new Avalonia.Controls.Button
@@ -151,7 +151,7 @@ public partial class MainView : UserControl
                                 Classes = { "icon" },
                                 FontSize = 11d,
                                 [Avalonia.Controls.ToolTip.TipProperty] = "Redémarrer",
-                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.bfr(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
+                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.RestartCommandInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
                                 [!Avalonia.Controls.Button.CommandParameterProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension().ProvideValue(serviceProvider)
                             }
                         }

@@ -28,30 +28,30 @@ public partial class MainView : UserControl
         _builderServices = new BuilderServices(this);
         InitializeComponent();
         // Médias : les quatre listes de résultats
-        MediaFilms.ItemTemplate = (IDataTemplate)XamlBuildClosure.BuildMediaResultTemplate(_builderServices);
+        MediaFilms.ItemTemplate = (IDataTemplate)TemplateBuilders.BuildMediaResultTemplate(_builderServices);
         MediaSeries.ItemTemplate = MediaYoutube.ItemTemplate = MediaMusic.ItemTemplate = MediaFilms.ItemTemplate;
-        MediaFilms.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildFirstWrapPanel);
-        MediaSeries.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildSecondWrapPanel);
-        MediaYoutube.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildThirdWrapPanel);
-        MediaMusic.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildFourthWrapPanel);
+        MediaFilms.ItemsPanel = ItemsPanel(TemplateBuilders.BuildFirstWrapPanel);
+        MediaSeries.ItemsPanel = ItemsPanel(TemplateBuilders.BuildSecondWrapPanel);
+        MediaYoutube.ItemsPanel = ItemsPanel(TemplateBuilders.BuildThirdWrapPanel);
+        MediaMusic.ItemsPanel = ItemsPanel(TemplateBuilders.BuildFourthWrapPanel);
         // Services: the service rows (MainView.ServiceRow), the Hyperion component rows and the Homebridge tiles (MainView.ServiceDetail).
-        ServicesList.ItemTemplate = ItemTemplate(XamlBuildClosure.Build_10);
-        HyComponentsList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildMainGrid);
-        HbDevicesList.ItemTemplate = (IDataTemplate)XamlBuildClosure.BuildDeviceTemplate(_builderServices);
-        // Licences, comptes, streaming : cartes et puces des XamlBuildClosure.
-        LicenseList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildMainView);
-        AccountList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildRootView);
+        ServicesList.ItemTemplate = ItemTemplate(TemplateBuilders.BuildServiceRow);
+        HyComponentsList.ItemTemplate = ItemTemplate(TemplateBuilders.BuildHyperionComponentRow);
+        HbDevicesList.ItemTemplate = (IDataTemplate)TemplateBuilders.BuildDeviceTemplate(_builderServices);
+        // Licences, comptes, streaming : cartes et puces des TemplateBuilders.
+        LicenseList.ItemTemplate = ItemTemplate(TemplateBuilders.BuildLicenseCard);
+        AccountList.ItemTemplate = ItemTemplate(TemplateBuilders.BuildAccountCard);
         foreach (var list in new[] { HouseholdServices, MineServices, HouseholdAddable, MineAddable })
-            list.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildWrapPanelHost);
-        HouseholdServices.ItemTemplate = MineServices.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildRemovableAccountCard);
-        HouseholdAddable.ItemTemplate = MineAddable.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildButtonContent);
-        // Network and box: their lists take their cards and rows from the XamlBuildClosure builders.
-        NetworkList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildRoot);
-        BoxDeviceList.ItemTemplate = (IDataTemplate)XamlBuildClosure.BuildItemTemplate(_builderServices);
-        BoxDeviceList.ItemsPanel = ItemsPanel(XamlBuildClosure.BuildFirstWrapPanel);
-        PortForwardList.ItemTemplate = ItemTemplate(XamlBuildClosure.BuildStatusGrid);
+            list.ItemsPanel = ItemsPanel(TemplateBuilders.BuildWrapPanelHost);
+        HouseholdServices.ItemTemplate = MineServices.ItemTemplate = ItemTemplate(TemplateBuilders.BuildRemovableServiceChip);
+        HouseholdAddable.ItemTemplate = MineAddable.ItemTemplate = ItemTemplate(TemplateBuilders.BuildAddServiceButton);
+        // Network and box: their lists take their cards and rows from the TemplateBuilders.
+        NetworkList.ItemTemplate = ItemTemplate(TemplateBuilders.BuildNetworkDeviceCard);
+        BoxDeviceList.ItemTemplate = (IDataTemplate)TemplateBuilders.BuildBoxDeviceTemplate(_builderServices);
+        BoxDeviceList.ItemsPanel = ItemsPanel(TemplateBuilders.BuildFirstWrapPanel);
+        PortForwardList.ItemTemplate = ItemTemplate(TemplateBuilders.BuildPortForwardRow);
         // The media cards' placeholder icon (MainView.MediaCard) reads this key.
-        Resources["IcoTv"] = BuildCardIconGeometry();
+        Resources["IcoTv"] = BuildTvIconGeometry();
 
         // Layout adaptativo real: el shell alterna la clase `narrow` y redefine
         // los grids adaptativos (entrada, splits, cabeceras repartidas).
@@ -82,7 +82,7 @@ public partial class MainView : UserControl
     }
 
     /// <summary>
-    /// What the XamlBuildClosure builders ask of their service provider: this view as the root
+    /// What the TemplateBuilders ask of their service provider: this view as the root
     /// object, and a parent stack (the view, then the application) where static resources are found.
     /// </summary>
     private sealed class BuilderServices(MainView view)
@@ -96,11 +96,11 @@ public partial class MainView : UserControl
 
     private readonly BuilderServices _builderServices;
 
-    /// <summary>An item template whose control is made by one of the XamlBuildClosure builders.</summary>
+    /// <summary>An item template whose control is made by one of the TemplateBuilders.</summary>
     private IDataTemplate ItemTemplate(Func<IServiceProvider, object> build) =>
         new FuncDataTemplate<object>((_, _) => (Control)build(_builderServices));
 
-    /// <summary>An items panel made by one of the XamlBuildClosure builders.</summary>
+    /// <summary>An items panel made by one of the TemplateBuilders.</summary>
     private ITemplate<Panel?> ItemsPanel(Func<IServiceProvider, object> build) =>
         new FuncTemplate<Panel?>(() => (Panel)build(_builderServices));
 

@@ -16,16 +16,16 @@ internal static class XamlIlHelpers
         new ClrPropertyInfo(name, o => get((T)o), null, typeof(TValue));
 
     // MainView.ServiceRow — a ServiceItem row, then the MainViewModel commands of its buttons.
-    public static IPropertyInfo bey() => Get<ServiceItem, IBrush>(nameof(ServiceItem.StateBrush), s => s.StateBrush);
-    public static IPropertyInfo bfa() => Get<ServiceItem, string>(nameof(ServiceItem.Summary), s => s.Summary);
-    public static IPropertyInfo bfc() => Get<ServiceItem, string>(nameof(ServiceItem.Name), s => s.Name);
-    public static IPropertyInfo bff() => Get<ServiceItem, string>(nameof(ServiceItem.StateText), s => s.StateText);
-    public static IPropertyInfo bfh() => Get<ServiceItem, bool>(nameof(ServiceItem.HasWeb), s => s.HasWeb);
-    public static IPropertyInfo bfj() => Get<MainViewModel, ICommand>(nameof(MainViewModel.OpenWebCommand), m => m.OpenWebCommand);
-    public static IPropertyInfo bfl() => Get<MainViewModel, ICommand>(nameof(MainViewModel.OpenDetailsCommand), m => m.OpenDetailsCommand);
-    public static IPropertyInfo bfn() => Get<MainViewModel, ICommand>(nameof(MainViewModel.StartCommand), m => m.StartCommand);
-    public static IPropertyInfo bfp() => Get<MainViewModel, ICommand>(nameof(MainViewModel.StopCommand), m => m.StopCommand);
-    public static IPropertyInfo bfr() => Get<MainViewModel, ICommand>(nameof(MainViewModel.RestartCommand), m => m.RestartCommand);
+    public static IPropertyInfo ServiceStateBrushInfo() => Get<ServiceItem, IBrush>(nameof(ServiceItem.StateBrush), s => s.StateBrush);
+    public static IPropertyInfo ServiceSummaryInfo() => Get<ServiceItem, string>(nameof(ServiceItem.Summary), s => s.Summary);
+    public static IPropertyInfo ServiceNameInfo() => Get<ServiceItem, string>(nameof(ServiceItem.Name), s => s.Name);
+    public static IPropertyInfo ServiceStateTextInfo() => Get<ServiceItem, string>(nameof(ServiceItem.StateText), s => s.StateText);
+    public static IPropertyInfo ServiceHasWebInfo() => Get<ServiceItem, bool>(nameof(ServiceItem.HasWeb), s => s.HasWeb);
+    public static IPropertyInfo OpenWebCommandInfo() => Get<MainViewModel, ICommand>(nameof(MainViewModel.OpenWebCommand), m => m.OpenWebCommand);
+    public static IPropertyInfo OpenDetailsCommandInfo() => Get<MainViewModel, ICommand>(nameof(MainViewModel.OpenDetailsCommand), m => m.OpenDetailsCommand);
+    public static IPropertyInfo StartCommandInfo() => Get<MainViewModel, ICommand>(nameof(MainViewModel.StartCommand), m => m.StartCommand);
+    public static IPropertyInfo StopCommandInfo() => Get<MainViewModel, ICommand>(nameof(MainViewModel.StopCommand), m => m.StopCommand);
+    public static IPropertyInfo RestartCommandInfo() => Get<MainViewModel, ICommand>(nameof(MainViewModel.RestartCommand), m => m.RestartCommand);
 
     // MainView.AccountCard — an account card.
     public static IPropertyInfo AccountToggleCommandInfo() => Get<AccountCardVm, ICommand>(nameof(AccountCardVm.ToggleCommand), a => a.ToggleCommand);
@@ -49,7 +49,7 @@ internal static class XamlIlHelpers
     public static IPropertyInfo AccountCardDeleteCommandProperty() => Get<AccountCardVm, ICommand>(nameof(AccountCardVm.DeleteCommand), a => a.DeleteCommand);
 
     // MainView.PortForwardRow — a port-forward row, then the BoxViewModel command of its ✕.
-    public static IPropertyInfo PortForwardNameInfo2() => Get<BoxPortForward, string>(nameof(BoxPortForward.Name), p => p.Name);
+    public static IPropertyInfo PortForwardNameInfo() => Get<BoxPortForward, string>(nameof(BoxPortForward.Name), p => p.Name);
     public static IPropertyInfo ProtocolInfo() => Get<BoxPortForward, string>(nameof(BoxPortForward.Protocol), p => p.Protocol);
     public static IPropertyInfo ExternalPortInfo() => Get<BoxPortForward, int>(nameof(BoxPortForward.ExternalPort), p => p.ExternalPort);
     public static IPropertyInfo DeletePortForwardCommandInfo() => Get<BoxViewModel, ICommand>(nameof(BoxViewModel.DeletePortForwardCommand), b => b.DeletePortForwardCommand);
