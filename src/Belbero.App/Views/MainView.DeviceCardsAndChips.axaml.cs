@@ -144,7 +144,7 @@ public partial class MainView : UserControl
             removeButton.Classes.Add("icon");
             // The binding walks up to the nearest ItemsControl and reads its DataContext, because
             // the chip's own DataContext is the single service item, which has no remove command.
-            removeButton.Bind(Button.CommandProperty, new Binding($"DataContext.RemoveStreamingServiceCommand")
+            removeButton.Bind(Button.CommandProperty, new Binding("DataContext.RemoveStreamingServiceCommand")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
                 {

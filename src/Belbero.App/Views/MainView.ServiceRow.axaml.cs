@@ -1,13 +1,18 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Shapes;
+using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
+using Avalonia.Markup.Xaml.MarkupExtensions;
+using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
 using Avalonia.VisualTree;
 using Belbero.App.Services;
 using Belbero.App.ViewModels;
 using Belbero.Contracts;
+using CompiledAvaloniaXaml;
 
 namespace Belbero.App.Views;
 
@@ -29,75 +34,75 @@ public partial class MainView : UserControl
         /// later changes to those resources do not reach rows that already exist. The 6 bottom
         /// margin is the only spacing between stacked rows.
         /// </summary>
-        public static object BuildServiceRow(System.IServiceProvider serviceProvider) => new Avalonia.Controls.Border
+        public static object BuildServiceRow(IServiceProvider serviceProvider) => new Border
         {
-            [Avalonia.Controls.Border.BackgroundProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"Surface3").ProvideValue(serviceProvider),
-            [Avalonia.Controls.Border.BorderBrushProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"Edge").ProvideValue(serviceProvider),
-            BorderThickness = new Avalonia.Thickness(1d, 1d, 1d, 1d),
-            CornerRadius = new Avalonia.CornerRadius(6d, 6d, 6d, 6d),
-            Padding = new Avalonia.Thickness(10d, 8d, 10d, 8d),
-            Margin = new Avalonia.Thickness(0d, 0d, 0d, 6d),
-            Child = new Avalonia.Controls.Grid
+            [Border.BackgroundProperty] = new StaticResourceExtension("Surface3").ProvideValue(serviceProvider),
+            [Border.BorderBrushProperty] = new StaticResourceExtension("Edge").ProvideValue(serviceProvider),
+            BorderThickness = new Thickness(1d, 1d, 1d, 1d),
+            CornerRadius = new CornerRadius(6d, 6d, 6d, 6d),
+            Padding = new Thickness(10d, 8d, 10d, 8d),
+            Margin = new Thickness(0d, 0d, 0d, 6d),
+            Child = new Grid
             {
                 ColumnDefinitions = new ColumnDefinitions
                 {
-                    new ColumnDefinition { Width = new Avalonia.Controls.GridLength(0d, Avalonia.Controls.GridUnitType.Auto) },
-                    new ColumnDefinition { Width = new Avalonia.Controls.GridLength(1d, Avalonia.Controls.GridUnitType.Star) },
-                    new ColumnDefinition { Width = new Avalonia.Controls.GridLength(0d, Avalonia.Controls.GridUnitType.Auto) },
-                    new ColumnDefinition { Width = new Avalonia.Controls.GridLength(0d, Avalonia.Controls.GridUnitType.Auto) }
+                    new ColumnDefinition { Width = new GridLength(0d, GridUnitType.Auto) },
+                    new ColumnDefinition { Width = new GridLength(1d, GridUnitType.Star) },
+                    new ColumnDefinition { Width = new GridLength(0d, GridUnitType.Auto) },
+                    new ColumnDefinition { Width = new GridLength(0d, GridUnitType.Auto) }
                 },
                 Children =
                 {
-                    new Avalonia.Controls.Shapes.Ellipse
+                    new Ellipse
                     {
                         // The fill is bound to a property of the row's DataContext through a
                         // change-notifying accessor, so the dot recolours only if the item raises
                         // PropertyChanged for that property. The 10 right margin is the only gap
                         // between the 9×9 dot and the text column.
-                        [!Avalonia.Controls.Shapes.Shape.FillProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.ServiceStateBrushInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
-                        [Avalonia.Controls.Grid.ColumnProperty] = 0,
+                        [!Shape.FillProperty] = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(XamlIlHelpers.ServiceStateBrushInfo(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build()).ProvideValue(serviceProvider),
+                        [Grid.ColumnProperty] = 0,
                         Width = 9d,
                         Height = 9d,
-                        VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center,
-                        Margin = new Avalonia.Thickness(0d, 0d, 10d, 0d)
+                        VerticalAlignment = VerticalAlignment.Center,
+                        Margin = new Thickness(0d, 0d, 10d, 0d)
                     },
-                    new Avalonia.Controls.StackPanel
+                    new StackPanel
                     {
-                        [Avalonia.Controls.Grid.ColumnProperty] = 1,
-                        VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center,
+                        [Grid.ColumnProperty] = 1,
+                        VerticalAlignment = VerticalAlignment.Center,
                         Children =
                         {
-                            new Avalonia.Controls.TextBlock
+                            new TextBlock
                             {
                                 // Readable label line (Summary) bound to the row item. It keeps
                                 // the Ink brush and fixed 12 size here, while the technical name
                                 // below takes its look from the "sub" style class instead.
-                                [!Avalonia.Controls.TextBlock.TextProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.ServiceSummaryInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
-                                [Avalonia.Controls.TextBlock.ForegroundProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.StaticResourceExtension((object)"Ink").ProvideValue(serviceProvider),
+                                [!TextBlock.TextProperty] = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(XamlIlHelpers.ServiceSummaryInfo(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build()).ProvideValue(serviceProvider),
+                                [TextBlock.ForegroundProperty] = new StaticResourceExtension("Ink").ProvideValue(serviceProvider),
                                 FontSize = 12d
                             },
-                            new Avalonia.Controls.TextBlock
+                            new TextBlock
                             {
-                                [!Avalonia.Controls.TextBlock.TextProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.ServiceNameInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
+                                [!TextBlock.TextProperty] = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(XamlIlHelpers.ServiceNameInfo(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build()).ProvideValue(serviceProvider),
                                 Classes = { "sub" }
                             }
                         }
                     },
-                    new Avalonia.Controls.TextBlock
+                    new TextBlock
                     {
-                        [Avalonia.Controls.Grid.ColumnProperty] = 2,
-                        [!Avalonia.Controls.TextBlock.TextProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.ServiceStateTextInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
+                        [Grid.ColumnProperty] = 2,
+                        [!TextBlock.TextProperty] = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(XamlIlHelpers.ServiceStateTextInfo(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build()).ProvideValue(serviceProvider),
                         Classes = { "flabel" },
-                        Margin = new Avalonia.Thickness(0d, 0d, 10d, 0d)
+                        Margin = new Thickness(0d, 0d, 10d, 0d)
                     },
-                    new Avalonia.Controls.StackPanel
+                    new StackPanel
                     {
-                        [Avalonia.Controls.Grid.ColumnProperty] = 3,
-                        Orientation = Avalonia.Layout.Orientation.Horizontal,
+                        [Grid.ColumnProperty] = 3,
+                        Orientation = Orientation.Horizontal,
                         Spacing = 4d,
                         Children =
                         {
-                            new Avalonia.Controls.Button
+                            new Button
                             {
                                 // Each button's Command comes from the DataContext of the nearest
                                 // ItemsControl ancestor, cast to MainViewModel, not from the row's
@@ -113,46 +118,46 @@ public partial class MainView : UserControl
                                 Content = "🌐",
                                 Classes = { "icon" },
                                 FontSize = 11d,
-                                [Avalonia.Controls.ToolTip.TipProperty] = "Ouvrir l'interface web",
-                                [!Avalonia.Visual.IsVisibleProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Property(CompiledAvaloniaXaml.XamlIlHelpers.ServiceHasWebInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
-                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.OpenWebCommandInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
-                                [!Avalonia.Controls.Button.CommandParameterProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension().ProvideValue(serviceProvider)
+                                [ToolTip.TipProperty] = "Ouvrir l'interface web",
+                                [!Visual.IsVisibleProperty] = new CompiledBindingExtension(new CompiledBindingPathBuilder().Property(XamlIlHelpers.ServiceHasWebInfo(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build()).ProvideValue(serviceProvider),
+                                [!Button.CommandProperty] = new CompiledBindingExtension(new CompiledBindingPathBuilder().Ancestor(typeof(ItemsControl), 0).Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor).TypeCast<MainViewModel>().Property(XamlIlHelpers.OpenWebCommandInfo(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build()).ProvideValue(serviceProvider),
+                                [!Button.CommandParameterProperty] = new CompiledBindingExtension().ProvideValue(serviceProvider)
                             },
-                            new Avalonia.Controls.Button
+                            new Button
                             {
                                 Content = "Détails",
                                 Classes = { "icon" },
                                 FontSize = 11d,
-                                [Avalonia.Controls.ToolTip.TipProperty] = "Vue expert",
-                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.OpenDetailsCommandInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
-                                [!Avalonia.Controls.Button.CommandParameterProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension().ProvideValue(serviceProvider)
+                                [ToolTip.TipProperty] = "Vue expert",
+                                [!Button.CommandProperty] = new CompiledBindingExtension(new CompiledBindingPathBuilder().Ancestor(typeof(ItemsControl), 0).Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor).TypeCast<MainViewModel>().Property(XamlIlHelpers.OpenDetailsCommandInfo(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build()).ProvideValue(serviceProvider),
+                                [!Button.CommandParameterProperty] = new CompiledBindingExtension().ProvideValue(serviceProvider)
                             },
-                            new Avalonia.Controls.Button
+                            new Button
                             {
                                 Content = "▶",
                                 Classes = { "icon" },
                                 FontSize = 11d,
-                                [Avalonia.Controls.ToolTip.TipProperty] = "Démarrer",
-                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.StartCommandInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
-                                [!Avalonia.Controls.Button.CommandParameterProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension().ProvideValue(serviceProvider)
+                                [ToolTip.TipProperty] = "Démarrer",
+                                [!Button.CommandProperty] = new CompiledBindingExtension(new CompiledBindingPathBuilder().Ancestor(typeof(ItemsControl), 0).Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor).TypeCast<MainViewModel>().Property(XamlIlHelpers.StartCommandInfo(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build()).ProvideValue(serviceProvider),
+                                [!Button.CommandParameterProperty] = new CompiledBindingExtension().ProvideValue(serviceProvider)
                             },
-                            new Avalonia.Controls.Button
+                            new Button
                             {
                                 Content = "■",
                                 Classes = { "icon" },
                                 FontSize = 11d,
-                                [Avalonia.Controls.ToolTip.TipProperty] = "Arrêter",
-                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.StopCommandInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
-                                [!Avalonia.Controls.Button.CommandParameterProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension().ProvideValue(serviceProvider)
+                                [ToolTip.TipProperty] = "Arrêter",
+                                [!Button.CommandProperty] = new CompiledBindingExtension(new CompiledBindingPathBuilder().Ancestor(typeof(ItemsControl), 0).Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor).TypeCast<MainViewModel>().Property(XamlIlHelpers.StopCommandInfo(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build()).ProvideValue(serviceProvider),
+                                [!Button.CommandParameterProperty] = new CompiledBindingExtension().ProvideValue(serviceProvider)
                             },
-                            new Avalonia.Controls.Button
+                            new Button
                             {
                                 Content = "↻",
                                 Classes = { "icon" },
                                 FontSize = 11d,
-                                [Avalonia.Controls.ToolTip.TipProperty] = "Redémarrer",
-                                [!Avalonia.Controls.Button.CommandProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension(new Avalonia.Data.CompiledBindingPathBuilder().Ancestor(typeof(Avalonia.Controls.ItemsControl), 0).Property((Avalonia.Data.Core.IPropertyInfo)Avalonia.StyledElement.DataContextProperty, new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)).TypeCast<Belbero.App.ViewModels.MainViewModel>().Property(CompiledAvaloniaXaml.XamlIlHelpers.RestartCommandInfo(), new System.Func<System.WeakReference<object>, Avalonia.Data.Core.IPropertyInfo, Avalonia.Data.Core.Plugins.IPropertyAccessor>(Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)).Build()).ProvideValue(serviceProvider),
-                                [!Avalonia.Controls.Button.CommandParameterProperty] = new Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension().ProvideValue(serviceProvider)
+                                [ToolTip.TipProperty] = "Redémarrer",
+                                [!Button.CommandProperty] = new CompiledBindingExtension(new CompiledBindingPathBuilder().Ancestor(typeof(ItemsControl), 0).Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor).TypeCast<MainViewModel>().Property(XamlIlHelpers.RestartCommandInfo(), PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build()).ProvideValue(serviceProvider),
+                                [!Button.CommandParameterProperty] = new CompiledBindingExtension().ProvideValue(serviceProvider)
                             }
                         }
                     }

@@ -233,7 +233,7 @@ public partial class MainView : UserControl
 
     // Pill de dispositivo = zona principal de la fila: un tap fija el
     // Selected del panel de dispositivos.
-    private void OnDeviceTileTapped(object? sender, Avalonia.Input.TappedEventArgs e)
+    private void OnDeviceTileTapped(object? sender, TappedEventArgs e)
     {
         if (sender is Control { DataContext: DeviceTileVm tile }
             && DataContext is MainViewModel vm)
