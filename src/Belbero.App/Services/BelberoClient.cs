@@ -131,8 +131,7 @@ namespace Belbero.App.Services
         {
             // No catch here either. A JSON null body is turned into an empty list, but a failed
             // request throws.
-            var all = await _http.GetFromJsonAsync<List<ServiceStatus>>(_baseUrl + "/api/services", ct) ?? new();
-            return all;
+            return await _http.GetFromJsonAsync<List<ServiceStatus>>(_baseUrl + "/api/services", ct) ?? new();
         }
 
         // Détail d'un service (null si erreur).

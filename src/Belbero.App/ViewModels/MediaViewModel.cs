@@ -8,9 +8,10 @@ using Belbero.Contracts;
 
 namespace Belbero.App.ViewModels;
 
-/// /// Recherche de films, séries, vidéos YouTube et musiques, avec lancement sur l'Apple TV.
+/// <summary>
+/// Recherche de films, séries, vidéos YouTube et musiques, avec lancement sur l'Apple TV.
 /// Les affiches sont chargées directement depuis leur URL.
-/// ///
+/// </summary>
 public partial class MediaViewModel : ObservableObject
 {
     private readonly BelberoClient _client;

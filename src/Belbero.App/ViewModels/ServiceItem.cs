@@ -8,11 +8,12 @@ using Belbero.Contracts;
 
 namespace Belbero.App.ViewModels;
 
-/// /// Un service de l'infrastructure. Le nom technique d'origine reste accessible
+/// <summary>
+/// Un service de l'infrastructure. Le nom technique d'origine reste accessible
 /// (Name/Description bruts, utilisés pour les actions start/stop/restart et pour
 /// retrouver l'URL Web associée) ; l'écran, lui, montre un libellé lisible et la
 /// pastille d'état.
-/// ///
+/// </summary>
 public partial class ServiceItem : ObservableObject
 {
     /// <summary>

@@ -36,14 +36,13 @@ namespace Belbero.Controls
                 double y = 3 + (bh - 6) * i / 4d;
                 ctx.DrawLine(gridPen, new Point(0, y), new Point(w, y));
             }
-            var w8 = BarWidth; var gap = BarGap;
             // Only whole bars are counted. For example, width 110 with step 11 gives 10 bars.
-            var step = w8 + gap; var max = (int)(w / step);
+            var step = BarWidth + BarGap; var slots = (int)(w / step);
             if (vals.Count == 0) return;
-            // Keeps only the newest values, and x0 pushes them to the right. With 3 values and max
-            // 10, x0 is 7 and the bars start at 77, 88 and 99.
-            int start = Math.Max(0, vals.Count - max);
-            int n = vals.Count - start; int x0 = (int)(max - n);
+            // Keeps only the newest values, and x0 pushes them to the right. With 3 values and 10
+            // slots, x0 is 7 and the bars start at 77, 88 and 99.
+            int start = Math.Max(0, vals.Count - slots);
+            int n = vals.Count - start; int x0 = slots - n;
             var barBrush = BarBrush ?? new ImmutableSolidColorBrush(Color.FromRgb(0xFF, 0x7A, 0x2E));
             var fillBrush = BarFillBrush ?? new ImmutableSolidColorBrush(Color.FromArgb(0x8C, 0xFF, 0x7A, 0x2E));
             for (int j = 0; j < n; j++)
@@ -51,7 +50,7 @@ namespace Belbero.Controls
                 // Bars are at least 1 px tall, so zero values stay visible.
                 double hh = Math.Max(1.0, vals[start + j] / mx * (bh - 6));
                 double px = (x0 + j) * step;
-                var r = new Rect(px, bh - 3 - hh, w8, hh);
+                var r = new Rect(px, bh - 3 - hh, BarWidth, hh);
                 ctx.DrawRectangle(fillBrush, new Pen(barBrush, 0.5), r);
             }
         }
