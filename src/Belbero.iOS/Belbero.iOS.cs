@@ -12,11 +12,8 @@ using System.Linq;
 namespace Belbero.iOS
 {
     // Registers this class with the Objective-C runtime under the name "AppDelegate".
-    [global::Foundation.Register ("AppDelegate")]
-    
-    #nullable enable
-    
-    public class AppDelegate : global::Avalonia.iOS.AvaloniaAppDelegate<global::Belbero.App.App>
+    [Register("AppDelegate")]
+    public class AppDelegate : AvaloniaAppDelegate<App.App>
     {
         protected override AppBuilder CustomizeAppBuilder(AppBuilder builder)
         {
@@ -25,10 +22,8 @@ namespace Belbero.iOS
             return base.CustomizeAppBuilder(builder)
                 .WithInterFont();
         }
-    } /* class AppDelegate */
-    
-    #nullable restore
-    
+    }
+
     public class Application
     {
         // This is the main entry point of the application.
