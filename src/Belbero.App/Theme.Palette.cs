@@ -81,7 +81,7 @@ public partial class ThemeStyles : Styles
             };
             // Template priority, so the :pointerover and :checked styles on the named border win.
             root.SetValue(Border.BackgroundProperty, Brushes.Transparent, BindingPriority.Template);
-            root.SetValue(Border.BorderBrushProperty, Solid(0xFF3D3946), BindingPriority.Template);
+            root.SetValue(Border.BorderBrushProperty, BuildEdgeStrong(null), BindingPriority.Template);
             scope.Register(name, root);
             scope.Register("PART_ContentPresenter", root.Child);
             return new TemplateResult<Control>(root, scope);

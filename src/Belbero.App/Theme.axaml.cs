@@ -10,7 +10,6 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 
-[System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
 public partial class ThemeStyles
 {
     /// <summary>
@@ -175,8 +174,8 @@ public partial class ThemeStyles
         {
             Setters =
             {
-                new Setter(Border.BackgroundProperty, new ImmutableSolidColorBrush(4279018252u)),
-                new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(4282253216u))
+                new Setter(Border.BackgroundProperty, Resource("Good")),
+                new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(0xFF3DFFA0u))
             }
         });
         // uint.MaxValue as ARGB is opaque white, used for text on the coloured checked fill.
@@ -188,8 +187,8 @@ public partial class ThemeStyles
         {
             Setters =
             {
-                new Setter(Border.BackgroundProperty, new ImmutableSolidColorBrush(4291836731u)),
-                new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(4294937226u))
+                new Setter(Border.BackgroundProperty, Resource("Critical")),
+                new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(0xFFFF8A8Au))
             }
         });
         rootInstance.Add(new Style(x => x.OfType<RadioButton>().Class("env").Class("prod").Class(":checked"))
@@ -290,7 +289,7 @@ public partial class ThemeStyles
         {
             Setters =
             {
-                new Setter(ContentPresenter.BackgroundProperty, new ImmutableSolidColorBrush(4282006084u)),
+                new Setter(ContentPresenter.BackgroundProperty, new ImmutableSolidColorBrush(0xFF3A3A44u)),
                 new Setter(ContentPresenter.CornerRadiusProperty, new CornerRadius(12, 12, 12, 12))
             }
         });
@@ -301,7 +300,7 @@ public partial class ThemeStyles
         {
             Setters =
             {
-                new Setter(ContentPresenter.BackgroundProperty, new ImmutableSolidColorBrush(4283058775u)),
+                new Setter(ContentPresenter.BackgroundProperty, new ImmutableSolidColorBrush(0xFF4A4A57u)),
                 new Setter(ContentPresenter.CornerRadiusProperty, new CornerRadius(12, 12, 12, 12))
             }
         });
